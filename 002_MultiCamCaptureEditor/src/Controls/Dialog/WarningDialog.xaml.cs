@@ -175,7 +175,7 @@ namespace MultiCamCaptureEditor.Controls.Dialog
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
 
         /// <summary>
@@ -267,5 +267,17 @@ namespace MultiCamCaptureEditor.Controls.Dialog
 
             return false;
         }
+    }
+
+    public enum TitleType
+    {
+        None,
+        CloseButton
+    }
+
+    public enum ButtonType
+    {
+        None,
+        OKButton
     }
 }
