@@ -235,6 +235,12 @@ namespace Capture
             return _instance._CreateCamera(deviceID, info);
         }
 
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool CreateCamera(string deviceID)
+        {
+            return _instance._CreateCamera(deviceID, new CameraSetupInfo());
+        }
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool IsCameraCreated(String deviceID)
 		{
@@ -458,7 +464,7 @@ namespace Capture
 			return _instance._EnumerateResolution(deviceID);
 		}
 
-		public static IEnumerable<MonitorInfo> EnumerateMoniter()
+		public static MonitorInfo[] EnumerateMoniter()
 		{
 			return _instance._EnumerateMoniter();
 		}
@@ -474,6 +480,11 @@ namespace Capture
 		public static void SetProperty(string deviceID, PropertyID key, object value, [MarshalAs(UnmanagedType.U1)] bool bAuto)
 		{
 		     _instance._SetProperty(deviceID, key, value, bAuto);
+		}
+
+		public static void SetProperty(string deviceID, PropertyID key, object value)
+		{
+			_instance._SetProperty(deviceID, key, value, false);
 		}
 
 		public static void GetProperty(string deviceID, PropertyID key, ref object value)
@@ -524,6 +535,13 @@ namespace Capture
         }
         private delegate void OnAudioEndPointChangeDelegate(int A_0);
 
+        public static void OnOcrFinished(OcrInfo A_0)
+        {
+            if (null != OcrFinishedEvent)
+            {
+                OcrFinishedEvent(A_0);
+            }
+        }
         private delegate void OnOcrFinishedDelegate(OcrInfo A_0);
 
         #endregion callback
@@ -702,9 +720,19 @@ namespace Capture
             _instance._PausePlayer(bIsPreview, bMute);
         }
 
+        public static void PausePlayer([MarshalAs(UnmanagedType.U1)] bool bIsPreview)
+        {
+            _instance._PausePlayer(bIsPreview, false);
+        }
+
         public static void ResumePlayer([MarshalAs(UnmanagedType.U1)] bool bIsPreview, double pos, [MarshalAs(UnmanagedType.U1)] bool bMute)
         {
             _instance._ResumePlayer(bIsPreview, pos, bMute);
+        }
+
+        public static void ResumePlayer([MarshalAs(UnmanagedType.U1)] bool bIsPreview, double pos)
+        {
+            _instance._ResumePlayer(bIsPreview, pos, false);
         }
 
         public static void StopPlayAudio([MarshalAs(UnmanagedType.U1)] bool bIsPreview)

@@ -76,7 +76,7 @@ namespace MultiCamCaptureEditor
                     newUndoItem.SetupInfo.Copy(sourceItem.SetupInfo);
                     newUndoItem.DeviceId = sourceItem.VideoInfo.ID;
 
-                    CaptureManager.GetProperty(sourceItem.VideoInfo.ID, PropertyID.FRAME_DELAY, out temp);
+                    CaptureManager.GetProperty(sourceItem.VideoInfo.ID, PropertyID.FRAME_DELAY, ref temp);
                     newUndoItem.Lantency = Convert.ToInt32(temp);
 
                     sourceItem.SetupInfo.Copy(SetupInfo);
@@ -99,7 +99,7 @@ namespace MultiCamCaptureEditor
                     newUndoItem.SetupInfo.Copy(source1.SetupInfo);
                     newUndoItem.DeviceId = source1.VideoInfo.ID;
 
-                    CaptureManager.GetProperty(source1.VideoInfo.ID, PropertyID.FRAME_DELAY, out temp);
+                    CaptureManager.GetProperty(source1.VideoInfo.ID, PropertyID.FRAME_DELAY, ref temp);
                     newUndoItem.Lantency = Convert.ToInt32(temp);
 
                     if (LibraryControl._libraryControl.RemoveSourceItem(source1.SourceIndex))
