@@ -129,6 +129,7 @@ namespace MultiCamCaptureEditor
             Keystroke = 8,
             Unknown = 9,
             Empty = 10,
+            Copy = 11,
         }
         #endregion
 

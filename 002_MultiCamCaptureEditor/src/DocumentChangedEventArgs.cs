@@ -1,5 +1,7 @@
 using System;
 namespace MultiCamCaptureEditor {
+    public delegate void DocumentChangedEventHandle(object sender, DocumentChangedEventArgs e);
+
     /// <summary>
     /// 当文档变化时携带该数据
     /// </summary>
@@ -18,6 +20,7 @@ namespace MultiCamCaptureEditor {
             AddTitle,
             RemoveVideo,
             ModifyVideo,
+            None,
         }
         private ChangeType _changeType;
         public ChangeType Type

@@ -106,6 +106,7 @@ namespace MultiCamCaptureEditor
         public enum TrackType
         {
             MultiCam = 0,
+            Main = MultiCam,
             Title = 1,
             PIP = 2,
             Video = 3,
