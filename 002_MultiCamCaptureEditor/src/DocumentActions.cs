@@ -41,7 +41,7 @@ namespace MultiCamCaptureEditor
         /// 轨道ID
         /// 待添加的剪辑
         public static Clip AddClip(int docId, ulong id, double clipIn, double markIn, double markOut,
-            Clip.ClipType type, int recordIndex = -1,int sourceIndex = 0)
+            Clip.ClipType type, int recordIndex,int sourceIndex = 0)
         {
             MCCFileRecord record = null;
             DBManager.GetRecord(ref record, recordIndex);
@@ -130,7 +130,7 @@ namespace MultiCamCaptureEditor
 
         ///  在第docId个文档Document的Sequence中添加一个类型为type的track
         /// <param name="docId">第docid个文档</param>
-        public static ulong AddTrack(int docId, Track.TrackType type, int recordIndex = -1)
+        public static ulong AddTrack(int docId, Track.TrackType type, int recordIndex)
         {
             MCCCameraRecord record = null;
             DBManager.GetRecord(ref record, recordIndex);
