@@ -288,7 +288,7 @@ namespace MultiCamCaptureEditor
                         //将keystroke的序列化存储起来
                         tkClip.KeystrokeTexts = (clip as KeystrokeClip).GetKeystrokesList();
                         //将keystroke clip添加一个MaxMarkOutTime的属性
-                        tkClip.MaxMarkOutTime = (clip as KeystrokeClip).MaxMarkOut.ToString();
+                        tkClip.MaxMarkOutTime = MCCEProjectHelper.Double2String((clip as KeystrokeClip).MaxMarkOut);
                     }
                     #endregion
 
@@ -966,7 +966,7 @@ namespace MultiCamCaptureEditor
 
                                     // Timeline tracks of any other type are read and discarded. A
                                     // later MultiCam element replaces an earlier one.
-                                    if (track.Load(ele2, out type))
+                                    if (track.Load(ele2, ref type))
                                     {
                                         if (type == Track.TrackType.PIP)
                                             _pipTracks.Add(track);

@@ -71,7 +71,7 @@ namespace MultiCamCaptureEditor
         /// Returns defaultValue rather than throwing on null, empty or malformed text, so a missing
         /// attribute falls back quietly. Float style takes exponents but not thousands separators.
         /// </summary>
-        public static double String2Double(string value, double defaultValue)
+        public static double String2Double(string value, double defaultValue = 0)
         {
             double valueResult = 0.0;
             if (double.TryParse(value, System.Globalization.NumberStyles.Float, new System.Globalization.CultureInfo("en-US"), out valueResult))

@@ -5,6 +5,27 @@ using Capture;
 namespace MultiCamCaptureEditor.Model
 {
     /// <summary>
+    /// The answer to the save-before-leaving question (IsSave_Dialog).
+    /// </summary>
+    public enum SaveEnum
+    {
+        Yes,
+        No,
+        Cancel,
+    }
+
+    /// <summary>
+    /// What runs once a save started from New, Open or Close has finished.
+    /// </summary>
+    public enum SaveDeal
+    {
+        dealNo,
+        dealNew,
+        dealOpen,
+        dealClose,
+    }
+
+    /// <summary>
     /// Project choices, each kept as a list and a selected index. Every index must stay inside its
     /// list, because the Get methods index the list directly and throw ArgumentOutOfRangeException
     /// otherwise.
