@@ -5,7 +5,7 @@ using System.Xml;
 using MultiCamCaptureEditor.Model;
 using MultiCamCaptureEditor.Controls.Settings;
 
-using static MultiCamCaptureEditor.PinnacleProjectHelper;
+using MultiCamCaptureEditor.PinnacleProjectHelper;
 namespace MultiCamCaptureEditor
 {
     /// <summary>

@@ -4,9 +4,6 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Windows;
-using uSocialServiceData.SalesClips;
-using MultiCamEditor.Tools;
-using MCLib;
 
 
 namespace MultiCamCaptureEditor.PinnacleProjectHelper
