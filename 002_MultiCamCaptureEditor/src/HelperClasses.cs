@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows;
-using Xml;
 using Capture;
 
 namespace MultiCamCaptureEditor

@@ -1,5 +1,3 @@
-using CaptureManager.Data;
-
 namespace MultiCamCaptureEditor
 {
     /// <summary>

@@ -1,14 +1,10 @@
 using Capture;
-using Capture.Log;
-using ExportHelper;
 using Microsoft.Win32;
 using MultiCamCaptureEditor.Controls;
 using MultiCamCaptureEditor.Controls.Dialog;
 using MultiCamCaptureEditor.Controls.Settings;
 using MultiCamCaptureEditor.Model;
 using MultiCamCaptureEditor.PinnacleProjectHelper;
-using MultiCamCaptureEditor.Utility;
-using MultiCamCaptureEditor.Views;
 using System;
 using System.Text;
 using System.Windows;
