@@ -1,12 +1,10 @@
 #region Using Directives
 
 using Capture;
-using Capture.Interface;
 using Microsoft.Win32;
 using MultiCamCaptureEditor.Controls;
 using MultiCamCaptureEditor.Controls.Settings;
 using MultiCamCaptureEditor.Library;
-using MultiCamCaptureEditor.Models;
 using MultiCamCaptureEditor.ViewModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,8 +18,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System;
-using static Cyrofen.TrialManager.TrialManager;
-using TXManager;
+using static MultiCamCaptureEditor.PreviewControl;
 
 #endregion Using Directives
 

@@ -2,13 +2,11 @@ namespace MultiCamCaptureEditor
 {
     using System;
     using System.ComponentModel;
-    using CaptureInterface;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Interop;
     using MultiCamCaptureEditor.Library;
-    using CaptureManager;
     using System.Windows.Controls.Primitives;
 
     /// <summary>

@@ -13,6 +13,7 @@ using Image = System.Windows.Controls.Image;
 using System.IO;
 using MultiCamCaptureEditor.Controls.Settings;
 using MultiCamCaptureEditor.Controls.Dialog;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {
@@ -702,7 +703,7 @@ namespace MultiCamCaptureEditor
         /// Only the context menu path asks for confirmation, and only for a linked track. The
         /// source index is read before removal because removal renumbers the sources.
         /// </summary>
-        public void RemoveThisView(object sender, RoutedEventArgs args)
+        public void RemoveThisView(object sender = null, RoutedEventArgs args = null)
         {
             int index = SourceIndex;
 

@@ -32,6 +32,16 @@ namespace MultiCamCaptureEditor.Controls.Dialog
             __1280x720 = 1,
             __800x448 = 2,
         };
+        /// <summary>
+        /// The level stored in Settings.ini [Profile]. Resolution_Click stores the reversed row
+        /// index, so the levels run from the lowest resolution up.
+        /// </summary>
+        public enum PerformanceLevel
+        {
+            _800x600 = 0,
+            _1280x720 = 1,
+            _1920x1080 = 2,
+        };
 
         public ProfileDialog()
         {
