@@ -1105,6 +1105,7 @@ namespace MultiCamCaptureEditor
             }
 
             LatencyList = InitVideoLatency();
+            LatencyCombox.ItemsSource = LatencyList;
             LatencyCombox.SelectedIndex = 0;
 
             _totalRect = new Rect(minLeft, minTop, maxRight - minLeft, maxBottom - minTop);
