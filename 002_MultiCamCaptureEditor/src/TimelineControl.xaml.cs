@@ -268,6 +268,7 @@ namespace MultiCamCaptureEditor
 								ClipInfo clipInfo = new ClipInfo();
 								clipInfo.FileName = fileName;
 								clipInfo.nId = clip.Id;
+								clipInfo.dBeginTime = clip.ClipIn;
 								clipInfos.Add(clipInfo);
 								// Picture clips are sent with a mark-in of 0. Other clips carry
 								// their own MarkIn.
