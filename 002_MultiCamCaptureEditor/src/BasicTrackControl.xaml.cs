@@ -3,10 +3,8 @@ namespace MultiCamCaptureEditor
     using Capture;
     using MultiCamCaptureEditor.Controls.Dialog;
     using MultiCamCaptureEditor.Controls.Settings;
-    using MultiCamCaptureEditor.Controls.Setup;
     using MultiCamCaptureEditor.Library;
     using MultiCamCaptureEditor.Model;
-    using MultiCamCaptureEditor.Utility;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -17,6 +15,7 @@ namespace MultiCamCaptureEditor
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
+    using static MultiCamCaptureEditor.PreviewControl;
 
     /// <summary>
     /// Logic for 
@@ -300,7 +299,7 @@ namespace MultiCamCaptureEditor
 
             // A transition is removed by setting its duration to 0 rather than by removing the
             // clip.
-            if (clip.Type == Clip.ClipType.Transition)
+            if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
             {
                 (clip as TxClip).UpdateTxDuration(0);
             }
@@ -359,7 +358,7 @@ namespace MultiCamCaptureEditor
                 Clip clip = document.Sequence.ClipSeletedList[i];
                 Track track = clip.ClipTrack;
                 TrackModel trackModel = sequenceModel.TrackModels[document.Sequence.GetTrackIndex(track.Id)];
-                if (clip.Type == Clip.ClipType.Transition)
+                if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                 {
                     (clip as TxClip).UpdateTxDuration(0);
                 }
@@ -401,9 +400,9 @@ namespace MultiCamCaptureEditor
             ClipModel clipModel = ((MenuItem)sender).DataContext as ClipModel;
             Clip clip = clipModel.ClipTrack.GetClip(-1, clipModel.ClipId);
             // Audio can only be detached from video, camera or screen capture clips.
-            if (clip.Type != Clip.ClipType.Video &&
-                clip.Type != Clip.ClipType.Camera &&
-                clip.Type != Clip.ClipType.ScreenCapture)
+            if (clip.Type != MultiCamCaptureEditor.Clip.ClipType.Video &&
+                clip.Type != MultiCamCaptureEditor.Clip.ClipType.Camera &&
+                clip.Type != MultiCamCaptureEditor.Clip.ClipType.ScreenCapture)
                 return;
             HistoryActionManager.GlobalUndoAdd();
             // The new sync id pairs the video clip with its new audio clip; GetDetachAudioClip
@@ -417,7 +416,7 @@ namespace MultiCamCaptureEditor
             MCCFileRecord fileRecord = DBManager.GetRecordFromGUID(clip.Source.RecordID);
             int iErr = DBImporter.ImportVideo(fileRecord.GetFullFileName(), false);
             // The audio clip gets the same ClipIn and marks, so it lines up with the video.
-            Clip newClip = DocumentActions.AddClip(docID, trackId, clip.ClipIn, clip.MarkIn, clip.MarkOut, Clip.ClipType.Audio, iErr);
+            Clip newClip = DocumentActions.AddClip(docID, trackId, clip.ClipIn, clip.MarkIn, clip.MarkOut, MultiCamCaptureEditor.Clip.ClipType.Audio, iErr);
             clip.AudioSyncId = audioSyncId;
             newClip.AudioSyncId = audioSyncId;
             Track track = document.Sequence.GetTrack(trackId);
@@ -718,7 +717,7 @@ namespace MultiCamCaptureEditor
                             // A new clip spans its whole file. Example: a 12.5 s file at time 30
                             // gives 30–42.5.
                             clip.ClipOut = clip.ClipIn + clip.MarkOut - clip.MarkIn;
-                            clip.Type = Clip.ClipType.Video;
+                            clip.Type = MultiCamCaptureEditor.Clip.ClipType.Video;
                             clip.SourceIndex = track.GetClipCount() + 1;
                             track.BeforeInsertClip(clip.ClipIn, clip.ClipOut);
                             track.AddClip(clip, false);                     
@@ -770,7 +769,7 @@ namespace MultiCamCaptureEditor
                         clip.MarkOut = fileRecord.Duration;
                         clip.ClipIn = currentTime;
                         clip.ClipOut = clip.ClipIn + clip.MarkOut - clip.MarkIn;
-                        clip.Type = Clip.ClipType.Audio;
+                        clip.Type = MultiCamCaptureEditor.Clip.ClipType.Audio;
                         clip.SourceIndex = track.GetClipCount() + 1;
                         track.BeforeInsertClip(clip.ClipIn, clip.ClipOut);
                         track.AddClip(clip, false);
@@ -816,7 +815,7 @@ namespace MultiCamCaptureEditor
                         clip.MarkOut = fileRecord.Duration;
                         clip.ClipIn = currentTime;
                         clip.ClipOut = clip.ClipIn + clip.MarkOut - clip.MarkIn;
-                        clip.Type = Clip.ClipType.Picture;
+                        clip.Type = MultiCamCaptureEditor.Clip.ClipType.Picture;
                         clip.SourceIndex = track.GetClipCount() + 1;
                         track.BeforeInsertClip(clip.ClipIn, clip.ClipOut);
                         track.AddClip(clip, false);
@@ -1098,7 +1097,7 @@ namespace MultiCamCaptureEditor
 
             //Max MarkOut
             double maxMarkOut = rangeEnd;
-            if (clip.SourceTrack != null && clip.Type != Clip.ClipType.Keystroke)
+            if (clip.SourceTrack != null && clip.Type != MultiCamCaptureEditor.Clip.ClipType.Keystroke)
             {
                 maxMarkOut = clip.SourceTrack.GetClip(clip.SourceTrack.GetClipCount() - 1).ClipOut;
             }
@@ -1241,7 +1240,7 @@ namespace MultiCamCaptureEditor
             // Restores MarkOut - MarkIn == ClipOut - ClipIn by moving MarkOut; MarkIn and ClipIn
             // are left where they were.
             clip.MarkOut = clip.MarkIn + (clip.ClipOut - clip.ClipIn);
-            if (clip.Type == Clip.ClipType.Keystroke)
+            if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Keystroke)
             {
                 KeystrokeClip keystrokeClipTmp = clip as KeystrokeClip;
                 // Keystroke clips have their own source limit, MaxMarkOut. When it is passed, the
@@ -1380,7 +1379,7 @@ namespace MultiCamCaptureEditor
 
 
             PreviewControl._previewControl.RefreshAllMainTrack();
-            if (clip.Type == Clip.ClipType.Picture && !clip.IsClipInRecordingTrack())
+            if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Picture && !clip.IsClipInRecordingTrack())
             {
                 TimelineControl._timeLineControl.RefreshImageClip();
             }
@@ -1821,7 +1820,7 @@ namespace MultiCamCaptureEditor
             // The transition is created on the UI thread through the dispatcher. It goes at the
             // clip's out end, with no warning dialog and no undo entry, because it is created
             // during recording.
-            if (clipModel == null || clipModel.ClipType == Clip.ClipType.Empty)
+            if (clipModel == null || clipModel.ClipType == MultiCamCaptureEditor.Clip.ClipType.Empty)
             {
                 return;
             }
@@ -1868,7 +1867,7 @@ namespace MultiCamCaptureEditor
             }
             if(clipModel == null)
                 return;
-            if(clipModel.ClipType == Clip.ClipType.Empty)
+            if(clipModel.ClipType == MultiCamCaptureEditor.Clip.ClipType.Empty)
                 return;
             // A clip still being opened cannot take a transition after it. In edit view it gets
             // one at its in end instead. In record view it is cut at the playhead first, and the
@@ -1947,7 +1946,7 @@ namespace MultiCamCaptureEditor
             TxViewControl.LastItemModel = new TxItemModel(txModel);
             // A transition target only changes style; the undo point taken above records the old
             // style.
-            if (newClip.Type == Clip.ClipType.Transition)//double-clicking on the transition directly to modify the transition type
+            if (newClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)//double-clicking on the transition directly to modify the transition type
             {
                 ((TxClip)newClip).TxItem = txModel;
                 if (!isRecording)
@@ -2001,7 +2000,7 @@ namespace MultiCamCaptureEditor
                 {                
                     // A touching transition just takes the new style, with no undo entry and no
                     // refresh.
-                    if (adjacentClip.Type == Clip.ClipType.Transition)
+                    if (adjacentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                     {
                         ((TxClip)adjacentClip).TxItem = txModel;
                         return;
@@ -2053,7 +2052,7 @@ namespace MultiCamCaptureEditor
                 }
                 else
                 {
-                    if(adjacentClip.Type == Clip.ClipType.Transition)
+                    if(adjacentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                     {
                         ((TxClip)adjacentClip).TxItem = txModel;
                         return;
@@ -2081,7 +2080,7 @@ namespace MultiCamCaptureEditor
             }
             txClip.ClipIn = ClipIn;
             txClip.ClipOut = ClipOut;
-            txClip.Type = Clip.ClipType.Transition;
+            txClip.Type = MultiCamCaptureEditor.Clip.ClipType.Transition;
             txClip.MarkIn = 0;
             // A transition's marks are always 0 to its length.
             txClip.MarkOut = ClipOut - ClipIn;
@@ -2603,7 +2602,7 @@ namespace MultiCamCaptureEditor
                 Clip clipTmp = clip.ClipTrack.GetClip(-1, clip.ClipId);
                 // Ends seeking without a final seek, since bUpdate is false.
                 Seek(clipTmp, 0, SeekPhase.End, true, false);
-                if (clipTmp != null && clipTmp.Type == Clip.ClipType.Picture && !clipTmp.IsClipInRecordingTrack())
+                if (clipTmp != null && clipTmp.Type == MultiCamCaptureEditor.Clip.ClipType.Picture && !clipTmp.IsClipInRecordingTrack())
                 {
                     TimelineControl._timeLineControl.RefreshImageClip();
                 }
@@ -2677,9 +2676,9 @@ namespace MultiCamCaptureEditor
 
             // A video, camera or screen clip with detached audio is selected together with that
             // audio clip.
-            if ((clipModel.RealClip.Type == Clip.ClipType.Video ||
-                clipModel.RealClip.Type == Clip.ClipType.ScreenCapture ||
-                clipModel.RealClip.Type == Clip.ClipType.Camera) &&
+            if ((clipModel.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.Video ||
+                clipModel.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture ||
+                clipModel.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.Camera) &&
                 audioSyncId != 0)
             {
                 seletecClip = GetDetachAudioClip(audioSyncId);
@@ -2717,7 +2716,7 @@ namespace MultiCamCaptureEditor
                                 document.Sequence.ClipSeletedList.Add(_clip);
                                 _clip.Choosed = System.Windows.Visibility.Visible;
 
-                                if (_clip.Type == Clip.ClipType.Video)
+                                if (_clip.Type == MultiCamCaptureEditor.Clip.ClipType.Video)
                                 {
                                     var audioClip = GetDetachAudioClip(_clip.AudioSyncId);
                                     if (audioClip != null)
@@ -2730,7 +2729,7 @@ namespace MultiCamCaptureEditor
                             else if (document.Sequence.ClipSeletedList.Count == 0)
                             {
                                 Clip tmpClip = null;
-                                if (_clip.Type == Clip.ClipType.Video)
+                                if (_clip.Type == MultiCamCaptureEditor.Clip.ClipType.Video)
                                 {
                                     tmpClip = GetDetachAudioClip(_clip.AudioSyncId);
                                 }
@@ -2752,7 +2751,7 @@ namespace MultiCamCaptureEditor
                                 document.Sequence.ClipSeletedList.Add(_clip);
                                 _clip.Choosed = System.Windows.Visibility.Visible;
 
-                                if (_clip.Type == Clip.ClipType.Video)
+                                if (_clip.Type == MultiCamCaptureEditor.Clip.ClipType.Video)
                                 {
                                     var audioClip = GetDetachAudioClip(_clip.AudioSyncId);
                                     if (audioClip != null)
@@ -2951,7 +2950,7 @@ namespace MultiCamCaptureEditor
 
                 // A double-click on a transition opens its settings and leaves the selection as it
                 // was.
-                if (clipModel.ClipType == Clip.ClipType.Transition && e.ClickCount == 2)
+                if (clipModel.ClipType == MultiCamCaptureEditor.Clip.ClipType.Transition && e.ClickCount == 2)
                 {
                     e.Handled = true;
                     TXSettingDialog txSettingDialog = new TXSettingDialog();
@@ -3041,7 +3040,7 @@ namespace MultiCamCaptureEditor
                 TimelineControl._timeLineControl.SelectTrack(clip.ClipTrack.Id);
             clipModel.Refresh(clip);
 
-            if (clip.Type == Clip.ClipType.Title)
+            if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
             {
                 TitleViewControl._titleViewControls.Last().UpdateWithClip(clip);
             }
@@ -3050,11 +3049,11 @@ namespace MultiCamCaptureEditor
                 TitleViewControl._titleViewControls.Last().UpdateWithClip(null);
                 // Color and transition clips skip ChooseCompleted, so _ClipTime keeps its last
                 // value.
-                if (clip.Type == Clip.ClipType.Color)
+                if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Color)
                 {
                     return;
                 }
-                if (clip.Type == Clip.ClipType.Transition)
+                if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                     return;
                 ClipSelect_ChooseCompleted(clipModel);
             }
@@ -3066,7 +3065,7 @@ namespace MultiCamCaptureEditor
         /// </summary>
         public bool IsDraggableClip(Clip clip)
         {
-            return !clip.ClipOutNeedUpdate && clip.Type != Clip.ClipType.Empty && clip.Type != Clip.ClipType.Transition;
+            return !clip.ClipOutNeedUpdate && clip.Type != MultiCamCaptureEditor.Clip.ClipType.Empty && clip.Type != MultiCamCaptureEditor.Clip.ClipType.Transition;
         }
 
         /// <summary>
@@ -3200,7 +3199,7 @@ namespace MultiCamCaptureEditor
                 }
             }
 
-            if (clipModel.ClipType == Clip.ClipType.Transition)
+            if (clipModel.ClipType == MultiCamCaptureEditor.Clip.ClipType.Transition)
             {
                 MenuItem rotateTxDurationSetting = new MenuItem() { Header = StringTranslator.GetString("TransitionDurationContextMenu") };
                 rotateTxDurationSetting.Click += new RoutedEventHandler(OpenTxSetting_Click);
@@ -3232,6 +3231,7 @@ namespace MultiCamCaptureEditor
             }
 
             contextMenuNewGroup.StaysOpen = true;
+            contextMenuNewGroup.Closed += OnContextMenuClosed;
 
             contextMenuNewGroup.Placement = PlacementMode.Mouse;
             contextMenuNewGroup.IsOpen = true;
@@ -3545,7 +3545,7 @@ namespace MultiCamCaptureEditor
                     TimelineControl._timeLineControl.SelectTrack(clip.ClipTrack.Id);
                 clipModel.Refresh(clip);
 
-                if (clip.Type == Clip.ClipType.Title)
+                if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
                 {
                     TitleViewControl._titleViewControls.Last().UpdateWithClip(clip);
 
@@ -3553,11 +3553,11 @@ namespace MultiCamCaptureEditor
                 else
                 {
                     TitleViewControl._titleViewControls.Last().UpdateWithClip(null);
-                    if (clip.Type == Clip.ClipType.Color)
+                    if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Color)
                     {
                         return;
                     }
-                    if (clip.Type == Clip.ClipType.Transition)
+                    if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                         return;
                     ClipSelect_ChooseCompleted(clipModel);
                 }

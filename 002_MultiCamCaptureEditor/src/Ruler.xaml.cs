@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using MultiCamCaptureEditor.Controls.Ruler;
-using TXManager;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {

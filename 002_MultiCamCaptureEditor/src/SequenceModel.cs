@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Wonder.EventArgsHelper;
 using System.Windows;
 using System.Media;
 using MultiCamCaptureEditor.Model;

@@ -1,4 +1,4 @@
-using MultiCamCaptureEditor.Capture;
+using Capture;
 using MultiCamCaptureEditor.Helper;
 using MultiCamCaptureEditor.Model;
 using MultiCamCaptureEditor.Controls.Settings;
@@ -13,6 +13,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {
@@ -272,7 +273,7 @@ namespace MultiCamCaptureEditor
 								clipInfos.Add(clipInfo);
 								// Picture clips are sent with a mark-in of 0. Other clips carry
 								// their own MarkIn.
-								clipInfo.Type = clip.Type == Clip.ClipType.Picture ? SyncClipType.PICTURE : SyncClipType.AUDIO;
+								clipInfo.Type = clip.Type == MultiCamCaptureEditor.Clip.ClipType.Picture ? SyncClipType.PICTURE : SyncClipType.AUDIO;
 								clipInfo.dClipLen = clip.ClipOut - clip.ClipIn;
 								clipInfo.dMarkInTime = (clipInfo.Type == SyncClipType.PICTURE) ? 0 : clip.MarkIn;
 							}
@@ -566,7 +567,7 @@ namespace MultiCamCaptureEditor
 				// and grows until capture stops.
 				if (this.IsRecording)
 				{
-					Clip.ClipType clipType = Clip.ClipType.Keystroke;
+					Clip.ClipType clipType = MultiCamCaptureEditor.Clip.ClipType.Keystroke;
 					ulong id = track.Id;
 					Track keystrokeTrack = track;
 					if (id != ulong.MaxValue)
@@ -832,7 +833,7 @@ namespace MultiCamCaptureEditor
 					{
 						// Video, camera and screen capture clips that have an audio sync id are
 						// skipped.
-						if ((cm.RealClip.AudioSyncId != 0) && ((cm.RealClip.Type == Clip.ClipType.Video) || (cm.RealClip.Type == Clip.ClipType.Camera) || (cm.RealClip.Type == Clip.ClipType.ScreenCapture)))
+						if ((cm.RealClip.AudioSyncId != 0) && ((cm.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.Video) || (cm.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.Camera) || (cm.RealClip.Type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture)))
 						{
 							continue;
 						}
@@ -902,7 +903,7 @@ namespace MultiCamCaptureEditor
 
 			if (AllAudioSync.IsChecked.HasValue && AllAudioSync.IsChecked.Value)
 			{
-                if ((clip.Type == Clip.ClipType.Video || clip.Type == Clip.ClipType.Camera || clip.Type == Clip.ClipType.ScreenCapture) && clip.AudioSyncId != 0)
+                if ((clip.Type == MultiCamCaptureEditor.Clip.ClipType.Video || clip.Type == MultiCamCaptureEditor.Clip.ClipType.Camera || clip.Type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture) && clip.AudioSyncId != 0)
                 {
                     return;
                 }
@@ -1384,11 +1385,11 @@ namespace MultiCamCaptureEditor
 
 			Clip rightClip;
 			// The copy keeps the subtype, so title and keystroke data survive the split.
-			if (clip.Type == Clip.ClipType.Title)
+			if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 			{
 				rightClip = new TitleClip(clip as TitleClip);
 			}
-			else if (clip.Type == Clip.ClipType.Keystroke)
+			else if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Keystroke)
 			{
 				rightClip = new KeystrokeClip(clip as KeystrokeClip);
 			}
@@ -1415,7 +1416,7 @@ namespace MultiCamCaptureEditor
 				clip.ClipOutNeedUpdate = false;
 				rightClip.ClipOutNeedUpdate = true;
 
-				if (clip.Type == Clip.ClipType.Keystroke)
+				if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Keystroke)
 				{
 					(clip as KeystrokeClip).MaxMarkOut = RulerSlider.CurrentValue;
 				}
@@ -1450,7 +1451,7 @@ namespace MultiCamCaptureEditor
 		/// </summary>
 		public Clip SplitClip(int docId, ulong trackId, Clip clip, double time)
 		{
-			if (clip.Type == Clip.ClipType.Transition)
+			if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
 			{
 				TxClip txClip = clip as TxClip;
 				// With both neighbours present, each gets back half the transition length. The
@@ -1546,7 +1547,7 @@ namespace MultiCamCaptureEditor
 				MCCFileRecord record = new MCCFileRecord();
 				// Color and keystroke clips have no source record, so an empty record is passed
 				// instead.
-				if (clip.Type != Clip.ClipType.Color && clip.Type != Clip.ClipType.Keystroke)
+				if (clip.Type != MultiCamCaptureEditor.Clip.ClipType.Color && clip.Type != MultiCamCaptureEditor.Clip.ClipType.Keystroke)
 				{
 					record = DBManager.GetRecordFromGUID(clip.Source.RecordID);
 				}
@@ -1601,18 +1602,18 @@ namespace MultiCamCaptureEditor
 
 			Clip clip = null;
 			Clip lastClip = null;
-			Clip.ClipType type = Clip.ClipType.Video;
+			Clip.ClipType type = MultiCamCaptureEditor.Clip.ClipType.Video;
 			if (srcTrack.Type == Track.TrackType.Camera)
 			{
-				type = Clip.ClipType.Camera;
+				type = MultiCamCaptureEditor.Clip.ClipType.Camera;
 			}
             else if (srcTrack.Type == Track.TrackType.ScreenCapture)
             {
-                type = Clip.ClipType.ScreenCapture;
+                type = MultiCamCaptureEditor.Clip.ClipType.ScreenCapture;
             }
             else if (srcTrack.Type == Track.TrackType.Picture)
 			{
-				type = Clip.ClipType.Picture;
+				type = MultiCamCaptureEditor.Clip.ClipType.Picture;
 			}
 
 			if (IsRecording && isRecord)
@@ -1637,7 +1638,7 @@ namespace MultiCamCaptureEditor
 						Clip expCurrentClip = DocumentActions.AddClip(docId, desTrack.Id, posTime, clipIn, markTime, type, record, sourceIndex);
 						expCurrentClip.SourceTrack = srcTrack;
 						expCurrentClip.ClipOutNeedUpdate = true;
-						if (type == Clip.ClipType.Camera || type == Clip.ClipType.ScreenCapture)
+						if (type == MultiCamCaptureEditor.Clip.ClipType.Camera || type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture)
 						{
 							expCurrentClip.IsRecording = true;
 						}
@@ -1653,7 +1654,7 @@ namespace MultiCamCaptureEditor
 						if (clip != null) addClip.SourceClipId = clip.Id;
 						addClip.ClipOutNeedUpdate = true;
 						addClip.SourceTrack = srcTrack;
-						if (type == Clip.ClipType.Camera || type == Clip.ClipType.ScreenCapture)
+						if (type == MultiCamCaptureEditor.Clip.ClipType.Camera || type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture)
 						{
 							addClip.IsRecording = true;
 						}
@@ -1667,7 +1668,7 @@ namespace MultiCamCaptureEditor
 					if (clip != null) addClip.SourceClipId = clip.Id;
 					addClip.ClipOutNeedUpdate = true;
 					addClip.SourceTrack = srcTrack;
-					if (type == Clip.ClipType.Camera || type == Clip.ClipType.ScreenCapture)
+					if (type == MultiCamCaptureEditor.Clip.ClipType.Camera || type == MultiCamCaptureEditor.Clip.ClipType.ScreenCapture)
 					{
 						addClip.IsRecording = true;
 					}
@@ -1705,18 +1706,18 @@ namespace MultiCamCaptureEditor
 			var cutrange = new List<Sequence.Range>();
 			seq.GetMultTrackClipInterval(ref cutrange);
 
-			Clip.ClipType type = Clip.ClipType.Video;
+			Clip.ClipType type = MultiCamCaptureEditor.Clip.ClipType.Video;
 			if (track.Type == Track.TrackType.Camera)
 			{
-				type = Clip.ClipType.Camera;
+				type = MultiCamCaptureEditor.Clip.ClipType.Camera;
 			}
             else if (track.Type == Track.TrackType.ScreenCapture)
             {
-                type = Clip.ClipType.ScreenCapture;
+                type = MultiCamCaptureEditor.Clip.ClipType.ScreenCapture;
             }
             else if (track.Type == Track.TrackType.Picture)
 			{
-				type = Clip.ClipType.Picture;
+				type = MultiCamCaptureEditor.Clip.ClipType.Picture;
 			}
 
 			double inTime = currentTime;
@@ -1775,7 +1776,7 @@ namespace MultiCamCaptureEditor
 			{
 				// A transition, or a clip already taken from this source track, at the start point
 				// stops the exchange.
-				if (rightClip.Type == Clip.ClipType.Transition)
+				if (rightClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
 				{
 					return;
 				}
@@ -1929,7 +1930,7 @@ namespace MultiCamCaptureEditor
 			}
 
 			int desTrackIndex = document.Sequence.GetTrackIndex(desTrackId);
-			Clip.ClipType type = Clip.ClipType.Color;
+			Clip.ClipType type = MultiCamCaptureEditor.Clip.ClipType.Color;
 
 			double posTime = sequenceModel.CurrentTime;
 			// isRecord is true when the record view is not shown, and the white playhead is used
@@ -1953,7 +1954,7 @@ namespace MultiCamCaptureEditor
 
 			if (!isBlack)
 			{
-				type = Clip.ClipType.Empty;
+				type = MultiCamCaptureEditor.Clip.ClipType.Empty;
 			}
 			if (IsRecording && (!isRecord))
 			{
@@ -1962,7 +1963,7 @@ namespace MultiCamCaptureEditor
 
 				// A blank during live recording adds no clip. The running clip stops and the next
 				// clip is flagged to update its start.
-				if (type == Clip.ClipType.Empty)
+				if (type == MultiCamCaptureEditor.Clip.ClipType.Empty)
 				{
 					if (currentClip != null)
 					{
@@ -2080,7 +2081,7 @@ namespace MultiCamCaptureEditor
 			{
 				currentClip = mainTrack.GetClipAt(inTime);
 
-				if (currentClip.Type == Clip.ClipType.Transition)
+				if (currentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
 				{
 					return;
 				}
@@ -2089,7 +2090,7 @@ namespace MultiCamCaptureEditor
 				// detached and later attached to the new color clip.
 				if (currentClip.RightTxClip != null)
 				{
-					if (clipType == Clip.ClipType.Empty)
+					if (clipType == MultiCamCaptureEditor.Clip.ClipType.Empty)
 					{
 						(currentClip.RightTxClip as TxClip).UpdateTxDuration(0);
 					}
@@ -2106,7 +2107,7 @@ namespace MultiCamCaptureEditor
 				{
 					if (currentClip.LeftTxClip != null)
 					{
-						if (clipType == Clip.ClipType.Empty)
+						if (clipType == MultiCamCaptureEditor.Clip.ClipType.Empty)
 						{
 							(currentClip.LeftTxClip as TxClip).UpdateTxDuration(0);
 						}
@@ -2128,7 +2129,7 @@ namespace MultiCamCaptureEditor
 					currentClip.ClipOutNeedUpdate = false;
 				}
 			}
-			if ((clipType == Clip.ClipType.Color) || (_isRecording == true))
+			if ((clipType == MultiCamCaptureEditor.Clip.ClipType.Color) || (_isRecording == true))
 			{
 				if (inTime < outMinTime)
 				{
@@ -2781,7 +2782,7 @@ namespace MultiCamCaptureEditor
 
 			txClip.ClipIn = clipIn;
 			txClip.ClipOut = clipOut;
-			txClip.Type = Clip.ClipType.Transition;
+			txClip.Type = MultiCamCaptureEditor.Clip.ClipType.Transition;
 			txClip.MarkIn = 0;
 			txClip.MarkOut = clipOut - clipIn;
 			txClip.ClipTrack = track;
@@ -3017,7 +3018,7 @@ namespace MultiCamCaptureEditor
 				}
 
 				// Deselecting a title clip also clears the title editor.
-				if (clipLast.Type == Clip.ClipType.Title)
+				if (clipLast.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 				{
 					(Library.TitleViewControl._titleViewControls.Last()).UpdateWithClip(null);
 				}
@@ -4019,7 +4020,7 @@ namespace MultiCamCaptureEditor
 							if (range.clipIn <= currentClip.ClipIn && range.clipOut >= currentClip.ClipOut)
 							{
 								Clip addClip = new Clip(currentClip, false);
-								if (currentClip.Type == Clip.ClipType.Title)
+								if (currentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 								{
 									addClip = new TitleClip(currentClip as TitleClip);
 								}
@@ -4032,7 +4033,7 @@ namespace MultiCamCaptureEditor
 								// 20 and a clip 5 to 15 with marks 0 to 10 give a clip 10 to 15
 								// with marks 5 to 10.
 								Clip addClip = new Clip(currentClip, false);
-								if (currentClip.Type == Clip.ClipType.Title)
+								if (currentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 								{
 									addClip = new TitleClip(currentClip as TitleClip);
 								}
@@ -4043,7 +4044,7 @@ namespace MultiCamCaptureEditor
 							else if ((range.clipIn <= currentClip.ClipIn) && (range.clipOut < currentClip.ClipOut) && (range.clipOut > currentClip.ClipIn))
 							{
 								Clip addClip = new Clip(currentClip, false);
-								if (currentClip.Type == Clip.ClipType.Title)
+								if (currentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 								{
 									addClip = new TitleClip(currentClip as TitleClip);
 								}
@@ -4054,7 +4055,7 @@ namespace MultiCamCaptureEditor
 							else if ((range.clipIn > currentClip.ClipIn) && (range.clipOut < currentClip.ClipOut))
 							{
 								Clip addClip = new Clip(currentClip, false);
-								if (currentClip.Type == Clip.ClipType.Title)
+								if (currentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Title)
 								{
 									addClip = new TitleClip(currentClip as TitleClip);
 								}
@@ -4081,7 +4082,7 @@ namespace MultiCamCaptureEditor
 					for (int j = 0; j < track.GetClipCount(); j++)
 					{
 						Clip c = track.GetClip(j);
-						if (c.Type == Clip.ClipType.Transition)
+						if (c.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
 						{
 							TxClip tc = c as TxClip;
 							if (tc.LeftClip != null)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
-using Wonder.EventArgsHelper;
 using System.Windows.Media;
 using System.Windows;
 

@@ -5,8 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using MultiCamCaptureEditor.Controls;
 using MultiCamCaptureEditor.Controls.Settings;
-using TimelineControl;
-using PinnacleHelper;
+using static MultiCamCaptureEditor.TimelineControl;
 
 using Media = System.Windows.Media;
 
@@ -359,7 +358,7 @@ namespace MultiCamCaptureEditor.Model
         /// changes the same list.
         /// </summary>
         public ObservableCollection<SourceItemInfo> SourceChildren {
-            get { return TimelineControl.TimelineControl._timeLineControl.SourceChildren; }
+            get { return TimelineControl._timeLineControl.SourceChildren; }
         }
 
         /// <summary>
