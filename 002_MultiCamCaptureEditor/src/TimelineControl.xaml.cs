@@ -3547,7 +3547,7 @@ namespace MultiCamCaptureEditor
 		}
 		#endregion
 
-		public void UpdateRulerVisable(bool redVis, bool whiteVis)
+		public void UpdateRulerVisable(bool redVis, bool whiteVis = false)
 		{
 			RulerSlider.RedThumbVisable(redVis);
 			RulerSlider.WhiteThumbVisable(whiteVis);
