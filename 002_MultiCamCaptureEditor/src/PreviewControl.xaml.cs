@@ -56,6 +56,12 @@ namespace MultiCamCaptureEditor
 		public static readonly double MAX_CLIP_DURATION = 86400.0;
 		#endregion
 
+		/// <summary>
+		/// Record shows the live sources, Edit plays the timeline.
+		/// </summary>
+		public enum ViewType { Record, Edit }
+		public enum SeekPhase { None, Begin, Seek, End }
+
 		#region Member Properties
 
 		private bool _isChange = false;
