@@ -1,5 +1,9 @@
 namespace MultiCamCaptureEditor
 {
+    /// <summary>
+    /// The corner a PIP track sits in; project files store these names.
+    /// </summary>
+    public enum PipIconPosition { UpLeft, UpRight, BottomLeft, BottomRight }
     public class PipPosition
     {
         #region Variables
