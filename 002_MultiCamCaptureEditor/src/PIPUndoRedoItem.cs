@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows;
-using CaptureManager.Video;
 using MultiCamCaptureEditor.Model;
 
 namespace MultiCamCaptureEditor

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {
