@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Drawing.Text;
 using System;
 using System.Xml;
-using CaptureManager.Data;
 using System.Globalization;
 
 namespace MultiCamCaptureEditor

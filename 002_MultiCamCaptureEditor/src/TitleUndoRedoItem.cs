@@ -119,7 +119,7 @@ namespace MultiCamCaptureEditor
                 else if (_clip != null)
                 {
                     // 根据 newUndoItem.TitleTextIndex 找到对应的Title
-                    _clip.GetTitleText(out TitleText, TitleTextIndex);
+                    _clip.GetTitleText(ref TitleText, TitleTextIndex);
                 }
             }
 
@@ -428,6 +428,7 @@ namespace MultiCamCaptureEditor
                     }
             }
 
+            PreviewControl._previewControl.SeekCurrent();
             // Called after the state change, with the opposite step fully filled in.
             DoActionEnd(newUndoItem);
         }
