@@ -5,7 +5,6 @@ using System.Windows;
 using System.Drawing.Text;
 using System;
 using System.Xml;
-using CaptureManager.Data;
 
 namespace MultiCamCaptureEditor
 {

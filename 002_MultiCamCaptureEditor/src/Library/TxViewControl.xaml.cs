@@ -1,10 +1,5 @@
 using MultiCamCaptureEditor.Controls.Dialog;
-using MultiCamCaptureEditor.Controls.MessageBox;
-using MultiCamCaptureEditor.Controls.MMD.Plugin;
-using MultiCamCaptureEditor.Controls.Music.Model;
-using MultiCamCaptureEditor.Controls.Music.View;
 using MultiCamCaptureEditor.Model;
-using MultiCamCaptureEditor.Util;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -15,9 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Resources;
-using IppNative;
-using MultiCamCaptureEditor.Controls.MMD;
-using CapMan;
 
 namespace MultiCamCaptureEditor.Library
 {

@@ -1,4 +1,3 @@
-using CaptureManager.Pinnacle;
 using IPPCS;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using Transition;
-using Transition.Common;
 
 namespace MultiCamCaptureEditor.Model
 {
