@@ -8,7 +8,6 @@ using System.Windows.Media;
 using MultiCamCaptureEditor.Controls.Settings;
 using MultiCamCaptureEditor.Controls.Dialog;
 using MultiCamCaptureEditor.Model;
-using MultiCamCaptureEditor.Common;
 using System.IO;
 
 namespace MultiCamCaptureEditor
