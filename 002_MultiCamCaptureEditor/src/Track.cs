@@ -106,6 +106,7 @@ namespace MultiCamCaptureEditor
         public enum TrackType
         {
             MultiCam = 0,
+            Main = MultiCam,
             Title = 1,
             PIP = 2,
             Video = 3,
@@ -794,6 +795,15 @@ namespace MultiCamCaptureEditor
             clip.ClipTrack = this;                      //添加进track的clip就知道自己在那一个track中了
             _clipList.Add(clip);
             _Sort();
+        }
+
+        /// <summary>
+        /// The call form the player uses: KeyStates.None stands for sourceIndex 0, no removal by
+        /// source.
+        /// </summary>
+        public void RemoveClip(int index, System.Windows.Input.KeyStates sourceIndex, Clip clipDelete, bool bNeedDealWithTx)
+        {
+            RemoveClip(index, (int)sourceIndex, clipDelete, bNeedDealWithTx);
         }
 
         /// <summary>
