@@ -5,7 +5,6 @@ using System.Windows;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using TrialInfo;
-using PurchasedItem;
 
 using MultiCamCaptureEditor.Controls.Dialog;
 using MultiCamCaptureEditor.Controls.Settings;

@@ -1,6 +1,4 @@
 using Capture;
-using MultiCamCaptureEditor.Api;
-using MultiCamCaptureEditor.Controls.Library;
 using MultiCamCaptureEditor.Controls.Settings;
 using MultiCamCaptureEditor.Library;
 using System;
@@ -11,19 +9,12 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
-using MultiCamCaptureEditor.Controls.Announce;
-using MultiCamCaptureEditor.Controls.Preview;
 using System.ComponentModel;
-using MultiCamCaptureEditor.Dialog;
 using System.Windows.Media;
 using MultiCamCaptureEditor.Properties;
-using MultiCamCaptureEditor.Controls.Souce;
-using MultiCamCaptureEditor.Controls.Timeline.Track.Effect;
 using Microsoft.Win32;
 using System.Windows.Interop;
-using static MultiCamCaptureEditor.CaptureHelper;
-using MultiCamCaptureEditor.Controls.Common;
-using MultiCamCaptureEditor.source.export;
+using Settings = MultiCamCaptureEditor.Controls.Settings;
 
 namespace MultiCamCaptureEditor
 {

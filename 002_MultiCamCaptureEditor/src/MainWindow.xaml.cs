@@ -22,6 +22,7 @@ using MultiCamCaptureEditor.Library;
 using MultiCamCaptureEditor.Model;
 using MultiCamCaptureEditor.Utils;
 using AppSettings = MultiCamCaptureEditor.Controls.Settings.Settings;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {
@@ -1305,7 +1306,7 @@ namespace MultiCamCaptureEditor
                     List<Track> syncedAudioTracks = new List<Track>();
                     foreach (Clip clip in selectedClips)
                     {
-                        if (clip.AudioSyncId != 0 && clip.Type == Clip.ClipType.Audio && !syncedAudioTracks.Contains(clip.ClipTrack))
+                        if (clip.AudioSyncId != 0 && clip.Type == MultiCamCaptureEditor.Clip.ClipType.Audio && !syncedAudioTracks.Contains(clip.ClipTrack))
                             syncedAudioTracks.Add(clip.ClipTrack);
                         clip.ClipTrack.RemoveClip(-1, 0, clip, true);
                     }

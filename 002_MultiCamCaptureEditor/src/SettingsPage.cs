@@ -1,15 +1,10 @@
 #region Using Derictives
 
-using Cyrofen.TX;
-using Cyrofen.TX.Cma;
 using MultiCamCaptureEditor.Controls;
 using MultiCamCaptureEditor.Controls.Dialog;
 using MultiCamCaptureEditor.Controls.Settings;
-using MultiCamCaptureEditor.Controls.Timeline;
-using MultiCamCaptureEditor.Events;
 using MultiCamCaptureEditor.Library;
 using MultiCamCaptureEditor.Model;
-using MultiCamCaptureEditor.Repository;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -21,6 +16,7 @@ using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Linq;
+using static MultiCamCaptureEditor.PreviewControl;
 
 #endregion
 
@@ -374,9 +370,9 @@ namespace MultiCamCaptureEditor
             string helpUrl = "http://help.example/redirect?_redirect=command&subfunction=pdf&function=user-guide&app=mcce&version=v1&" + StringTranslator.GetString("HelpWebLinkLanuage");
             try
             {
-                // Process.Start on a URL uses the shell's default handler. If it throws for any
-                // reason, Internet Explorer is launched with the same URL.
-                Process.Start(helpUrl);
+                // With UseShellExecute the URL goes to the shell's default handler. If it throws for
+                // any reason, Internet Explorer is launched with the same URL.
+                Process.Start(new ProcessStartInfo(helpUrl) { UseShellExecute = true });
             }
             catch
             {

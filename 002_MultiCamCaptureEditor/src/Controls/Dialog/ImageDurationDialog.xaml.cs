@@ -33,7 +33,7 @@ namespace MultiCamCaptureEditor.Controls.Dialog {
             double currentTime = model.RealClip.Duration;
             ImageDuration.UpdateTime(currentTime, false);
             // The owner's black overlay stays visible while this dialog is open.
-            Cyrofen_MultiCam_Capture_X.MainWindow._mainWindow.BlackBackground.Visibility = Visibility.Visible;
+            MainWindow._mainWindow.BlackBackground.Visibility = Visibility.Visible;
         }
 
         public void OnTimeCodeChange(double time) {
@@ -43,7 +43,7 @@ namespace MultiCamCaptureEditor.Controls.Dialog {
         }
 
         private void Window_Unloaded(object sender, RoutedEventArgs e) {
-            Cyrofen_MultiCam_Capture_X.MainWindow._mainWindow.BlackBackground.Visibility = Visibility.Collapsed;
+            MainWindow._mainWindow.BlackBackground.Visibility = Visibility.Collapsed;
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e) {

@@ -1,4 +1,3 @@
-using Cyrofen.Interop.VTGCapture;
 using MultiCamCaptureEditor.Controls.Dialog;
 using MultiCamCaptureEditor.Model;
 using System;

@@ -52,9 +52,8 @@ namespace MultiCamCaptureEditor.Controls.Settings
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             string url = StringTranslator.GetString("EulaWebLink_Label");
-            // On .NET Framework, UseShellExecute defaults to true, so the URL opens in the default
-            // browser.
-            System.Diagnostics.Process.Start(new ProcessStartInfo(url));
+            // UseShellExecute opens the URL in the default browser.
+            System.Diagnostics.Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
     }
 }

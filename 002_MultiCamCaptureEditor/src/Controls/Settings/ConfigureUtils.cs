@@ -174,8 +174,8 @@ namespace MultiCamCaptureEditor.Controls.Settings
                 if (!pricipal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator))
                 {
                     // Without administrator rights, the runas verb asks the user for elevation.
-                    // The verb takes effect only because UseShellExecute defaults to true on .NET
-                    // Framework.
+                    // The verb takes effect only with UseShellExecute.
+                    proc.StartInfo.UseShellExecute = true;
                     proc.StartInfo.Verb = "runas";
                 }
                 // A declined elevation prompt or a failed start throws here and is swallowed
@@ -196,7 +196,7 @@ namespace MultiCamCaptureEditor.Controls.Settings
         /// ASUS机器当用户手动调整时，保存用户的Mult,Screen,FullScreen,Rect的Left,Top,Width,Height
         /// </summary>
         /// 
-        public static void SetWindowRectForBRIVERIA(bool isAppClose, bool ismult, bool isInScreenPad, bool isFullScreen, Rect rect = new Rect())
+        public static void SetWindowRectForBRIVERIA(bool isAppClose, bool ismult = false, bool isInScreenPad = false, bool isFullScreen = false, Rect rect = new Rect())
         {
             // IsMult and IsInScreenPad are saved only when the application closes. Other calls
             // leave their stored values untouched.
