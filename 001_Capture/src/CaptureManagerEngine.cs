@@ -54,34 +54,28 @@ namespace Capture
 		}
 
 		/// <summary>
-		/// Stops every device and player, releases recorders, exporters, documents and devices, and
-		/// drops the instance; the next Instance starts afresh.
+		/// The teardown at close: stops the players and devices and releases the bridge, recorders,
+		/// exporters, decoders and devices. The instance stays usable, since the program's timers
+		/// may still call in until the process ends.
 		/// </summary>
 		public static unsafe void Release()
 		{
-			lock (_instanceLock)
-			{
-				CaptureManager manager = _instance;
-				if (manager == null)
-					return;
-				manager.Dispose();
-				StopMCEBridge();
-				MCESample.Release(manager.m_pSample);
-				manager._Wait();
-				manager._CancelExport();
+			CaptureManager manager = Instance;
+			manager.Dispose();
+			StopMCEBridge();
+			MCESample.Release(manager.m_pSample);
+			manager.m_pSample = null;
+			manager._Wait();
+			manager._CancelExport();
+			lock (manager.m_pExporterLock)
 				manager._ReleaseExporter(ref manager.m_pExporter);
+			lock (manager.m_pExporterLockForKeystroke)
 				manager._ReleaseExporter(ref manager.m_pExporterForKeystroke);
-				MCEplayer.MCEPlayerRelease(manager.m_pPlayerInstance);
-				MCEplayer.MCEPlayerRelease(manager.m_pPreviewPlayer);
-				MCEDocument.Release(manager.m_pMCEDoc);
-				MCEDocument.Release(manager.m_pMCEPrevDoc);
-				MCEDocument.Release(manager.m_pAudioDoc);
-				foreach (string deviceID in new List<string>(manager._cameras.Keys))
-					manager._Delete(deviceID, 0, IntPtr.Zero);
-				foreach (string deviceID in new List<string>(manager._microphones.Keys))
-					manager._Delete(deviceID, 0, IntPtr.Zero);
-				_instance = null;
-			}
+			foreach (string deviceID in new List<string>(manager._cameras.Keys))
+				manager._Delete(deviceID, 0, IntPtr.Zero);
+			foreach (string deviceID in new List<string>(manager._microphones.Keys))
+				manager._Delete(deviceID, 0, IntPtr.Zero);
+			ReleaseAllDecoders();
 		}
 
 		internal unsafe void _StopAllRunning()

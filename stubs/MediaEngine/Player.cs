@@ -39,12 +39,6 @@ namespace MCEmediaKernel
             return Native.Keep(new PlayerState { Preview = bIsPreview, Refresh = refresh, Deliver = deliver }).ToPointer();
         }
 
-        public static void MCEPlayerRelease(void* player)
-        {
-            MCEPlayerStop(player);
-            Native.Free((IntPtr)player);
-        }
-
         /// <summary>Positions are in 100-ns units. A null audio document plays no sound.</summary>
         public static void MCEPlayerStart(void* player, IMCEDocument* pDoc, IMCEDocument* pAudioDoc, UInt64 start, UInt64 stop, double frameRate)
         {
