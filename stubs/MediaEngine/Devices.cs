@@ -135,13 +135,13 @@ public static unsafe class MCEDevice
     }
 
     /// <summary>
-    /// The current frame of a running camera, with one reference for the caller, or null. With a
+    /// The current frame of a running, unpaused camera, with one reference for the caller, or null. With a
     /// chroma key, a colour within the tolerance (percent of full scale) is keyed out, showing the
     /// background image or leaving the frame transparent.
     /// </summary>
     public static ISampleBuffer* GetFrame(Camera* camera)
     {
-        if (camera->Running == 0)
+        if (camera->Running == 0 || camera->Paused != 0)
             return null;
         uint color = camera->Color;
         if (camera->KeyApply != 0 && (ColorDistance(color, camera->KeyColor) * 100 <= camera->KeyTolerance * 255) != (camera->KeyInvert != 0))
