@@ -569,7 +569,7 @@ namespace MultiCamCaptureEditor
 				else {
 					left = lastone.left + lastone.ActualWidth;
 					FormattedText formattedText = new FormattedText(lastone.TitleTextEditBox.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-						new Typeface(lastone.TextFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), lastone.TextFontSize, Brushes.Black, new NumberSubstitution(), TextFormattingMode.Display, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+						new Typeface(lastone.TextFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), lastone.TextFontSize, Brushes.Black, new NumberSubstitution(), TextFormattingMode.Display);
 					// Leaves a 31.25 px gap. If the gap, a measured text width and another 31.25
 					// px would pass the right edge, the row is cleared.
 					left += 31.25;
@@ -2975,8 +2975,8 @@ namespace MultiCamCaptureEditor
 								txClip.RightClip.LeftTxClip = null;
 								// Index + 1 is removed first so that index still refers to the
 								// consumed clip.
-								track.RemoveClip(index + 1, 0, null, true);
-								track.RemoveClip(index, 0, null, true);
+								track.RemoveClip(index + 1, KeyStates.None, null, true);
+								track.RemoveClip(index, KeyStates.None, null, true);
 
 								trackModel.Refresh(track);
 							}
@@ -2988,7 +2988,7 @@ namespace MultiCamCaptureEditor
 						}
 						else
 						{
-							track.RemoveClip(index, 0, null, true);
+							track.RemoveClip(index, KeyStates.None, null, true);
 							trackModel.Refresh(track);
 						}
 					}
@@ -4056,7 +4056,7 @@ namespace MultiCamCaptureEditor
 					// position i.
 					if (mainClip.Type == MultiCamCaptureEditor.Clip.ClipType.Empty)
 					{
-						mainTrack.RemoveClip(i, 0, null, true);
+						mainTrack.RemoveClip(i, KeyStates.None, null, true);
 					}
 					else
 					{
@@ -4153,7 +4153,7 @@ namespace MultiCamCaptureEditor
 							}
 
 							// The index is not advanced; the copies are added after the loop.
-							mainTrack.RemoveClip(i, 0, null, false);
+							mainTrack.RemoveClip(i, KeyStates.None, null, false);
 						}
 						else
 						{
@@ -4243,7 +4243,7 @@ namespace MultiCamCaptureEditor
 						txClip.RightClip.LeftTxClip = null;
 					}
 					// Removed by reference (index -1) because earlier removals shift indices.
-					mainTrack.RemoveClip(-1, 0, clip, true);
+					mainTrack.RemoveClip(-1, KeyStates.None, clip, true);
 				}
 				
 				SequenceModel sequenceModel = TimelineControl._timeLineControl.DataContext as SequenceModel;
