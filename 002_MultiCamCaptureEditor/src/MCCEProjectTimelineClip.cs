@@ -1,4 +1,3 @@
-using MultiCamCaptureEditor.Controls.Toolbar.ToolbarControl;
 using MultiCamCaptureEditor.Model;
 using System;
 using System.Collections.Generic;
