@@ -15,6 +15,7 @@ using MultiCamCaptureEditor.Controls;
 using MultiCamCaptureEditor.Controls.Settings;
 using Capture;
 using MultiCamCaptureEditor.Controls.Dialog;
+using static MultiCamCaptureEditor.PreviewControl;
 
 namespace MultiCamCaptureEditor
 {

@@ -21,6 +21,7 @@ using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Linq;
+using static MultiCamCaptureEditor.PreviewControl;
 
 #endregion
 
