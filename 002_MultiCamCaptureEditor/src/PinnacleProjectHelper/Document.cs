@@ -89,9 +89,10 @@ namespace MultiCamCaptureEditor.PinnacleProjectHelper
                 if (transList.ContainsKey(i))
                     continue;
                 SelectedInfo info = new SelectedInfo();
-                // Clips without a record are skipped; ClipIndex keeps the position in track.Clips
-                // so neighbouring transitions can still be found by index.
-                MCCFileRecord record = DBManager.GetRecordFromGUID(clip.Source.RecordID);
+                // Clips without a record, such as black Color clips with no source, are skipped;
+                // ClipIndex keeps the position in track.Clips so neighbouring transitions can
+                // still be found by index.
+                MCCFileRecord record = clip.Source == null ? null : DBManager.GetRecordFromGUID(clip.Source.RecordID);
                 if (record != null)
                 {
                     info.ClipIndex = i;
