@@ -165,6 +165,10 @@ namespace MultiCamCaptureEditor
                         item.SelectedTrackID = TimelineControl._timeLineControl.SelectTrackId;
 
                         PreviewControl._previewControl.AddPIP(TrackID, Position);
+                        // AddPIP guesses the corner from Position; the stored one is put back,
+                        // and the library gets its PIP button again.
+                        DeletedTrack.PIPIconPosition = TrackPIPIconPosition;
+                        LibraryControl._libraryControl.AddPIPTrackButton(TrackID);
 
                         ClearSecondaryDoAction();
 
