@@ -798,6 +798,15 @@ namespace MultiCamCaptureEditor
         }
 
         /// <summary>
+        /// The call form the player uses: KeyStates.None stands for sourceIndex 0, no removal by
+        /// source.
+        /// </summary>
+        public void RemoveClip(int index, System.Windows.Input.KeyStates sourceIndex, Clip clipDelete, bool bNeedDealWithTx)
+        {
+            RemoveClip(index, (int)sourceIndex, clipDelete, bNeedDealWithTx);
+        }
+
+        /// <summary>
         /// 移除Clip：按index位置、按素材序号sourceIndex或指定的clipDelete，同时处理相邻转场
         /// </summary>
         /// <param name="index"></param>
