@@ -175,6 +175,8 @@ namespace MultiCamCaptureEditor.Library
             _focusItem = item;
 
             _isFontListUpdating = true;
+            FontFamilyList.SelectedIndex = -1;
+            FontSizeList.SelectedIndex = -1;
             FontFamilyList.SelectedItem = item.TitleTextSource.FontFamily;
             FontSizeList.SelectedItem = item.TitleTextSource.FontSize;
             _isFontListUpdating = false;
@@ -361,6 +363,8 @@ namespace MultiCamCaptureEditor.Library
                 return;
             TitleUndoRedoItem undoItem = new TitleUndoRedoItem(TitleActionType.ClipDelete);
             undoItem.OldSequence = DocumentActions.GetReproduction(DocId);
+            // Redoing the removal then puts the texts back in the view, as this does.
+            undoItem.ClipID = clip.Id;
             Track titleTrack = clip.ClipTrack;
             titleTrack.RemoveClip(-1, 0, clip, true);
             HistoryActionManager.GlobalHistoryActionManager.AddUndoAction(undoItem, true);
@@ -376,66 +380,53 @@ namespace MultiCamCaptureEditor.Library
             FontPopup.IsOpen = true;
         }
 
-        private void FontFamilyList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        /// <summary>
+        /// Applies change to the chosen title text, with an undo step that sets it back.
+        /// </summary>
+        private void ChangeFocusItem(TitleActionType actionType, Action<TitleTextItem> change)
         {
             TitleTextItem item = GetFocusItem();
-            string fontFamily = FontFamilyList.SelectedItem as string;
-            if (_isFontListUpdating || item == null || fontFamily == null || fontFamily == item.TitleTextSource.FontFamily)
+            if (item == null)
                 return;
-            AddUndoItem(TitleActionType.FontFamily, item);
-            item.TitleTextSource.FontFamily = fontFamily;
+            AddUndoItem(actionType, item);
+            change(item);
             RefreshTimelinePreview();
+        }
+
+        private void FontFamilyList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string fontFamily = FontFamilyList.SelectedItem as string;
+            if (!_isFontListUpdating && fontFamily != null)
+                ChangeFocusItem(TitleActionType.FontFamily, item => item.TitleTextSource.FontFamily = fontFamily);
         }
 
         private void FontSizeList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TitleTextItem item = GetFocusItem();
-            if (_isFontListUpdating || item == null || FontSizeList.SelectedItem == null || (int)FontSizeList.SelectedItem == item.TitleTextSource.FontSize)
-                return;
-            AddUndoItem(TitleActionType.FontSize, item);
-            item.SetFontSize((int)FontSizeList.SelectedItem);
-            RefreshTimelinePreview();
+            if (!_isFontListUpdating && FontSizeList.SelectedItem != null)
+                ChangeFocusItem(TitleActionType.FontSize, item => item.SetFontSize((int)FontSizeList.SelectedItem));
         }
 
         private void Bold_Click(object sender, RoutedEventArgs e)
         {
-            TitleTextItem item = GetFocusItem();
-            if (item == null)
-                return;
-            AddUndoItem(TitleActionType.Blod, item);
-            item.TitleTextSource.IsBold = item.TitleTextSource.IsBold == FontWeights.Bold ? FontWeights.Normal : FontWeights.Bold;
-            RefreshTimelinePreview();
+            ChangeFocusItem(TitleActionType.Blod, item => item.TitleTextSource.IsBold = item.TitleTextSource.IsBold == FontWeights.Bold ? FontWeights.Normal : FontWeights.Bold);
         }
 
         private void Italic_Click(object sender, RoutedEventArgs e)
         {
-            TitleTextItem item = GetFocusItem();
-            if (item == null)
-                return;
-            AddUndoItem(TitleActionType.Italic, item);
-            item.TitleTextSource.IsItalic = item.TitleTextSource.IsItalic == FontStyles.Italic ? FontStyles.Normal : FontStyles.Italic;
-            RefreshTimelinePreview();
+            ChangeFocusItem(TitleActionType.Italic, item => item.TitleTextSource.IsItalic = item.TitleTextSource.IsItalic == FontStyles.Italic ? FontStyles.Normal : FontStyles.Italic);
         }
 
         private void Underline_Click(object sender, RoutedEventArgs e)
         {
-            TitleTextItem item = GetFocusItem();
-            if (item == null)
-                return;
-            AddUndoItem(TitleActionType.Underline, item);
-            item.setUnderline(!item.TitleTextSource.IsUnderline);
-            RefreshTimelinePreview();
+            ChangeFocusItem(TitleActionType.Underline, item => item.setUnderline(!item.TitleTextSource.IsUnderline));
         }
 
         private void ColorPicker_Click(object sender, RoutedEventArgs e)
         {
-            TitleTextItem item = GetFocusItem();
+            TitleTextItem focusItem = GetFocusItem();
             Color color;
-            if (item == null || !ColorPickerWindow.ShowDialog(out color, item.FontColor, null, true))
-                return;
-            AddUndoItem(TitleActionType.Color, item);
-            item.TitleTextSource.FontColor = color;
-            RefreshTimelinePreview();
+            if (focusItem != null && ColorPickerWindow.ShowDialog(out color, focusItem.FontColor, null, true))
+                ChangeFocusItem(TitleActionType.Color, item => item.TitleTextSource.FontColor = color);
         }
 
         private void DeleteTitle_Click(object sender, RoutedEventArgs e)
