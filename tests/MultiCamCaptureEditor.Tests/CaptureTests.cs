@@ -168,7 +168,7 @@ public class CaptureTests
     }
 
     [Fact]
-    public void UnknownDevicesNullAudioAndMissingFilesAreRefused()
+    public void UnknownDevicesNullAudioAndMissingOrUnsupportedFilesAreRefused()
     {
         Assert.False(CaptureManager.CreateCamera("no such camera", new CameraSetupInfo()));
         Assert.Equal(-1, CaptureManager.Connect("no such camera", IntPtr.Zero, new IntPtr((long)TrackId)));
@@ -179,6 +179,9 @@ public class CaptureTests
         CaptureManager.StartRecord(null, null, 0, "nothing", 0);
         Assert.Empty(CaptureManager.StopAllRecord(1000));
 
-        Assert.Null(CaptureManager.GetMediaFileInfo(Path.Combine(NewFolder(), "missing.mp4"), MediaInfoFlag.Thumbnail));
+        string folder = NewFolder();
+        Assert.Null(CaptureManager.GetMediaFileInfo(folder + "missing.mp4", MediaInfoFlag.Thumbnail));
+        File.WriteAllText(folder + "notes.mp4", "not a media file");
+        Assert.Null(CaptureManager.GetMediaFileInfo(folder + "notes.mp4", MediaInfoFlag.Thumbnail));
     }
 }
