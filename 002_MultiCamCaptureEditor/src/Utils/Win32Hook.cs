@@ -35,6 +35,9 @@ namespace MultiCamCaptureEditor.Utils
     /// </summary>
     public class Win32Hook
     {
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern IntPtr RegisterDeviceNotification(IntPtr hRecipient, ref DEV_BROADCAST_DEVICEINTERFACE notificationFilter, int flags);
+
         private HwndSource _source;
         private readonly Dictionary<int, List<Func<int, IntPtr, IntPtr, bool>>> _handlers = new Dictionary<int, List<Func<int, IntPtr, IntPtr, bool>>>();
 
@@ -45,6 +48,13 @@ namespace MultiCamCaptureEditor.Utils
         {
             _source = HwndSource.FromHwnd(new WindowInteropHelper(window).Handle);
             _source.AddHook(WndProc);
+            // WM_DEVICECHANGE brings device-interface arrivals and removals only to a window that
+            // registered for them: 5 is DBT_DEVTYP_DEVICEINTERFACE, 4 is
+            // DEVICE_NOTIFY_ALL_INTERFACE_CLASSES.
+            DEV_BROADCAST_DEVICEINTERFACE filter = new DEV_BROADCAST_DEVICEINTERFACE();
+            filter.dbcc_size = Marshal.SizeOf(filter);
+            filter.dbcc_devicetype = 5;
+            RegisterDeviceNotification(_source.Handle, ref filter, 4);
         }
 
         public void AddHandler(int msg, Func<int, IntPtr, IntPtr, bool> handler)
