@@ -428,7 +428,6 @@ namespace MultiCamCaptureEditor
                     }
             }
 
-            PreviewControl._previewControl.SeekCurrent();
             // Called after the state change, with the opposite step fully filled in.
             DoActionEnd(newUndoItem);
         }
