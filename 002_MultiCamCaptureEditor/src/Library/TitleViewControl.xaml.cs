@@ -126,13 +126,7 @@ namespace MultiCamCaptureEditor.Library
             if (index < 0 || index > _titleTextItems.Count)
                 index = _titleTextItems.Count;
             if (_titleClip != null)
-            {
-                List<TitleText> clipTexts = _titleClip.GetTitleTextList();
-                lock (clipTexts)
-                {
-                    clipTexts.Insert(index, text);
-                }
-            }
+                _titleClip.GetTitleTextList().Insert(index, text);
             TitleTextItem item = AddItem(text, index);
             setFocus(item, true);
             RefreshTimelinePreview();
@@ -142,21 +136,13 @@ namespace MultiCamCaptureEditor.Library
         public void RemoveTitleTextIndex(int index)
         {
             SyncClip();
-            if (index < 0 || index >= _titleTextItems.Count)
-                return;
             TitleTextItem item = _titleTextItems[index];
             _titleTextItems.RemoveAt(index);
             TitleCanvas.Children.Remove(item);
             if (_focusItem == item)
                 _focusItem = null;
             if (_titleClip != null)
-            {
-                List<TitleText> clipTexts = _titleClip.GetTitleTextList();
-                lock (clipTexts)
-                {
-                    clipTexts.RemoveAt(index);
-                }
-            }
+                _titleClip.GetTitleTextList().RemoveAt(index);
             RefreshTimelinePreview();
         }
 
