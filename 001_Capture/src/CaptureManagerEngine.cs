@@ -331,8 +331,6 @@ namespace Capture
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal unsafe bool _IsDVCamcorder(string deviceID)
 		{
-			if (deviceID == null)
-				return false;
 			foreach (MCEDeviceEntry entry in MCEDevice.EnumerateCameras())
 			{
 				if (entry.Id == deviceID)
