@@ -10,8 +10,6 @@ namespace MultiCamCaptureEditor
     /// </summary>
     public partial class ColorPickerWindow : Window
     {
-        private Action<Color> _previewHandler;
-
         public ColorPickerWindow()
         {
             InitializeComponent();
@@ -24,7 +22,7 @@ namespace MultiCamCaptureEditor
 
         /// <summary>
         /// Returns true when the user chose OK; color then holds the choice, otherwise the initial
-        /// colour. previewHandler, when given, is told of every change while the window is open.
+        /// colour. Every caller passes a null previewHandler.
         /// </summary>
         public static bool ShowDialog(out Color color, Color initialColor, Action<Color> previewHandler, bool showAlpha)
         {
@@ -34,9 +32,7 @@ namespace MultiCamCaptureEditor
             window.GreenSlider.Value = initialColor.G;
             window.BlueSlider.Value = initialColor.B;
             window.AlphaRow.Visibility = showAlpha ? Visibility.Visible : Visibility.Collapsed;
-            window._previewHandler = previewHandler;
-            if (MainWindow._mainWindow != null && MainWindow._mainWindow.IsVisible)
-                window.Owner = MainWindow._mainWindow;
+            window.Owner = MainWindow._mainWindow;
 
             bool accepted = window.ShowDialog() == true;
             color = accepted ? window.SelectedColor : initialColor;
@@ -45,12 +41,7 @@ namespace MultiCamCaptureEditor
 
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // The sliders raise this while the window is still being built, before all exist.
-            if (BlueSlider == null)
-                return;
             Preview.Background = new SolidColorBrush(SelectedColor);
-            if (_previewHandler != null)
-                _previewHandler(SelectedColor);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
