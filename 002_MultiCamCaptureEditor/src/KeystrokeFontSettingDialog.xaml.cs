@@ -10,15 +10,13 @@ namespace MultiCamCaptureEditor
     /// </summary>
     public partial class KeystrokeFontSettingDialog : Window
     {
-        private static readonly int[] FONT_SIZES = { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72 };
-
         private Track _track;
 
         public KeystrokeFontSettingDialog()
         {
             InitializeComponent();
             FontFamilyList.ItemsSource = Fonts.SystemFontFamilies.Select(family => family.Source).OrderBy(name => name).ToList();
-            FontSizeList.ItemsSource = FONT_SIZES;
+            FontSizeList.ItemsSource = Library.TitleViewControl.FONT_SIZES;
         }
 
         public void UpdateTrack(Track track)

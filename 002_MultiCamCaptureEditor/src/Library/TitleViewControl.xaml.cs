@@ -20,7 +20,7 @@ namespace MultiCamCaptureEditor.Library
     {
         public static List<TitleViewControl> _titleViewControls = new List<TitleViewControl>();
 
-        private static readonly int[] FONT_SIZES = { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72 };
+        internal static readonly int[] FONT_SIZES = { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72 };
 
         private List<TitleTextItem> _titleTextItems = new List<TitleTextItem>();
         private TitleClip _titleClip = null;
