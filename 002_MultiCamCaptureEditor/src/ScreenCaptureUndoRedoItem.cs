@@ -63,7 +63,7 @@ namespace MultiCamCaptureEditor
         {
             ScreenCaptureUndoRedoItem newUndoItem = new ScreenCaptureUndoRedoItem();
             newUndoItem.TrackID = TrackID;
-            // Boxed default for the out value. Convert.ToInt32 then turns whatever GetProperty
+            // Boxed default for the ref value. Convert.ToInt32 then turns whatever GetProperty
             // returns into the latency.
             Object temp = 0;
             switch (_screenCaptureActionType)
