@@ -580,7 +580,7 @@ namespace Capture
 			if (!bRefresh)
 				MCEDocument.ReleaseDecoders(pDoc);
 			List<MCETrack> docTracks = new List<MCETrack>();
-			foreach (MccTrack track in tracks ?? new List<MccTrack>())
+			foreach (MccTrack track in tracks)
 			{
 				MCETrack docTrack = new MCETrack();
 				docTrack.Id = track.UID;
