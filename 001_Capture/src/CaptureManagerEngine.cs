@@ -668,16 +668,14 @@ namespace Capture
 			return MCEExporter.StartExport(pDoc, pAudioDoc, exportInfo.filePath, exportInfo.width, exportInfo.height, exportInfo.frameRate,
 				delegate (double value)
 				{
-					if (progress != null)
-						progress(value);
+					progress(value);
 				},
 				delegate (int result)
 				{
 					MCEDocument.Release((IMCEDocument*)doc.ToPointer());
 					if (audio != IntPtr.Zero)
 						MCEDocument.Release((IMCEDocument*)audio.ToPointer());
-					if (finish != null)
-						finish(result);
+					finish(result);
 				});
 		}
 

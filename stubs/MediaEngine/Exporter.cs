@@ -46,8 +46,7 @@ public static unsafe class MCEExporter
             ISampleBuffer* canvas = MCEDocument.Compose(doc, index / frameRate, width, height);
             color = ((uint*)MCESample.Pixels(canvas))[(height / 2) * width + width / 2];
             MCESample.Release(canvas);
-            if (progress != null)
-                progress((index + 1.0) / frames);
+            progress((index + 1.0) / frames);
         }
         MCEMediaFile.WriteVideo(path, width, height, frameRate, duration, hasAudio, color);
         finish(0);
