@@ -69,8 +69,7 @@ namespace MultiCamCaptureEditor
 		public void UpdateImageAsync(GraphSeries series, double width, int height)
 		{
 			// The brush belongs to this thread, so its colour is read before the work starts.
-			SolidColorBrush brush = series.PathBrush as SolidColorBrush;
-			Color color = brush != null ? brush.Color : Colors.Black;
+			Color color = ((SolidColorBrush)series.PathBrush).Color;
 			float thickness = (float)series.StrokeThickness;
 			List<SeriesFigure> figures = series.RenderData.Figures;
 			int imageWidth = Math.Max(1, Math.Min(MaxImageWidth, (int)Math.Ceiling(width)));
@@ -103,8 +102,7 @@ namespace MultiCamCaptureEditor
 				{
 					InteropBitmap image = (InteropBitmap)Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 					DeleteObject(hBitmap);
-					if (SetInteropBitmap != null)
-						SetInteropBitmap(image);
+					SetInteropBitmap(image);
 				}));
 			});
 		}
