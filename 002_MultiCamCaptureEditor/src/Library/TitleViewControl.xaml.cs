@@ -278,9 +278,7 @@ namespace MultiCamCaptureEditor.Library
 
         private void TitleStyle_Click(object sender, RoutedEventArgs e)
         {
-            TitlePreviewModel style = (sender as FrameworkElement).DataContext as TitlePreviewModel;
-            if (style == null)
-                return;
+            TitlePreviewModel style = (TitlePreviewModel)(sender as FrameworkElement).DataContext;
             TitleTextItem item = AddTitle(style.TitleSource, -1);
             item.IsNewTitle = true;
             AddUndoItem(TitleActionType.Add, item);
