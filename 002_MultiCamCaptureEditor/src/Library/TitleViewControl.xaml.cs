@@ -136,6 +136,10 @@ namespace MultiCamCaptureEditor.Library
         public void RemoveTitleTextIndex(int index)
         {
             SyncClip();
+            // SyncClip empties the view when its clip has left the timeline, so the caller's index
+            // may be gone.
+            if (index < 0 || index >= _titleTextItems.Count)
+                return;
             TitleTextItem item = _titleTextItems[index];
             _titleTextItems.RemoveAt(index);
             TitleCanvas.Children.Remove(item);
