@@ -331,8 +331,6 @@ namespace Capture
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal unsafe bool _IsDVCamcorder(string deviceID)
 		{
-			if (deviceID == null)
-				return false;
 			foreach (MCEDeviceEntry entry in MCEDevice.EnumerateCameras())
 			{
 				if (entry.Id == deviceID)
@@ -582,7 +580,7 @@ namespace Capture
 			if (!bRefresh)
 				MCEDocument.ReleaseDecoders(pDoc);
 			List<MCETrack> docTracks = new List<MCETrack>();
-			foreach (MccTrack track in tracks ?? new List<MccTrack>())
+			foreach (MccTrack track in tracks)
 			{
 				MCETrack docTrack = new MCETrack();
 				docTrack.Id = track.UID;
@@ -670,16 +668,14 @@ namespace Capture
 			return MCEExporter.StartExport(pDoc, pAudioDoc, exportInfo.filePath, exportInfo.width, exportInfo.height, exportInfo.frameRate,
 				delegate (double value)
 				{
-					if (progress != null)
-						progress(value);
+					progress(value);
 				},
 				delegate (int result)
 				{
 					MCEDocument.Release((IMCEDocument*)doc.ToPointer());
 					if (audio != IntPtr.Zero)
 						MCEDocument.Release((IMCEDocument*)audio.ToPointer());
-					if (finish != null)
-						finish(result);
+					finish(result);
 				});
 		}
 

@@ -20,7 +20,7 @@ namespace MultiCamCaptureEditor.Library
     {
         public static List<TitleViewControl> _titleViewControls = new List<TitleViewControl>();
 
-        private static readonly int[] FONT_SIZES = { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72 };
+        internal static readonly int[] FONT_SIZES = { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72 };
 
         private List<TitleTextItem> _titleTextItems = new List<TitleTextItem>();
         private TitleClip _titleClip = null;
@@ -126,13 +126,7 @@ namespace MultiCamCaptureEditor.Library
             if (index < 0 || index > _titleTextItems.Count)
                 index = _titleTextItems.Count;
             if (_titleClip != null)
-            {
-                List<TitleText> clipTexts = _titleClip.GetTitleTextList();
-                lock (clipTexts)
-                {
-                    clipTexts.Insert(index, text);
-                }
-            }
+                _titleClip.GetTitleTextList().Insert(index, text);
             TitleTextItem item = AddItem(text, index);
             setFocus(item, true);
             RefreshTimelinePreview();
@@ -142,6 +136,8 @@ namespace MultiCamCaptureEditor.Library
         public void RemoveTitleTextIndex(int index)
         {
             SyncClip();
+            // SyncClip empties the view when its clip has left the timeline, so the caller's index
+            // may be gone.
             if (index < 0 || index >= _titleTextItems.Count)
                 return;
             TitleTextItem item = _titleTextItems[index];
@@ -150,13 +146,7 @@ namespace MultiCamCaptureEditor.Library
             if (_focusItem == item)
                 _focusItem = null;
             if (_titleClip != null)
-            {
-                List<TitleText> clipTexts = _titleClip.GetTitleTextList();
-                lock (clipTexts)
-                {
-                    clipTexts.RemoveAt(index);
-                }
-            }
+                _titleClip.GetTitleTextList().RemoveAt(index);
             RefreshTimelinePreview();
         }
 
@@ -292,9 +282,7 @@ namespace MultiCamCaptureEditor.Library
 
         private void TitleStyle_Click(object sender, RoutedEventArgs e)
         {
-            TitlePreviewModel style = (sender as FrameworkElement).DataContext as TitlePreviewModel;
-            if (style == null)
-                return;
+            TitlePreviewModel style = (TitlePreviewModel)(sender as FrameworkElement).DataContext;
             TitleTextItem item = AddTitle(style.TitleSource, -1);
             item.IsNewTitle = true;
             AddUndoItem(TitleActionType.Add, item);
