@@ -299,8 +299,6 @@ namespace MultiCamCaptureEditor.Library
                 return;
             Document document = DocumentManager.GetDocument(DocId);
             Track titleTrack = document.Sequence.GetTitleTrack();
-            if (titleTrack == null)
-                return;
             double time = PreviewControl._previewControl.IsRecordView ? TimelineControl._timeLineControl.RulerSlider.CurrentValue : TimelineControl._timeLineControl.RulerSlider.WhiteCurrentValue;
             List<Sequence.Range> ranges = new List<Sequence.Range>();
             document.Sequence.GetMultTrackClipInterval(ref ranges);
@@ -311,6 +309,13 @@ namespace MultiCamCaptureEditor.Library
 
             TitleUndoRedoItem undoItem = new TitleUndoRedoItem(TitleActionType.ClipAdd);
             undoItem.OldSequence = DocumentActions.GetReproduction(DocId);
+            if (titleTrack == null)
+            {
+                // A new document has no title track: the first title makes it, and the timeline
+                // gets its row.
+                titleTrack = document.Sequence.AddTitleTrack();
+                (TimelineControl._timeLineControl.DataContext as SequenceModel).OnDocumentChanged(null, null);
+            }
             titleTrack.RemoveClipBetween(time, clipOut);
             foreach (Clip other in titleTrack.Clips)
             {
