@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Threading.Tasks;
 using MCEmediaKernel;
 
 namespace Capture
@@ -377,18 +376,18 @@ namespace Capture
 		/// The stand-in engine measures the latency it was set to; a call with getOcrOnlyOne false
 		/// cancels the detection. The result arrives through OcrFinishedEvent after a second.
 		/// </summary>
-		internal void _DoOcrDetect(string deviceID, [MarshalAs(UnmanagedType.U1)] bool getOcrOnlyOne)
+		internal unsafe void _DoOcrDetect(string deviceID, [MarshalAs(UnmanagedType.U1)] bool getOcrOnlyOne)
 		{
-			OcrInfo info = new OcrInfo();
-			if (getOcrOnlyOne)
+			MCEDevice.DetectLatency(_GetCamera(deviceID), (tick, latency) =>
 			{
-				object latency = null;
-				_GetProperty(deviceID, PropertyID.Latency, ref latency);
-				info = new OcrInfo(Environment.TickCount64, latency == null ? 0 : (int)latency);
-				if (latency != null)
+				OcrInfo info = new OcrInfo();
+				if (getOcrOnlyOne && latency >= 0)
+				{
+					info = new OcrInfo(tick, latency);
 					info.eStatus = OCRStatus.OCR_STATUS_NEW_DATA;
-			}
-			Task.Delay(1000).ContinueWith(task => OnOcrFinished(info));
+				}
+				OnOcrFinished(info);
+			});
 		}
 
 		#endregion

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 
 public class MCEDeviceEntry
 {
@@ -151,6 +152,16 @@ public static unsafe class MCEDevice
             color &= 0x00FFFFFF;
         }
         return MCESample.Create(camera->Width, camera->Height, color);
+    }
+
+    /// <summary>
+    /// The OCR latency check. The engine reads a clock that the camera films; the stand-in camera
+    /// films none, so a second later it reports the latency the camera is set to (-1: no camera).
+    /// </summary>
+    public static void DetectLatency(Camera* camera, Action<long, int> done)
+    {
+        int latency = camera == null ? -1 : (int)camera->Value[PropLatency];
+        Task.Delay(1000).ContinueWith(task => done(Environment.TickCount64, latency));
     }
 
     static int ColorDistance(uint a, uint b)
