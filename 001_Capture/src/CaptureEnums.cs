@@ -54,8 +54,8 @@ namespace Capture
     }
 
     /// <summary>
-    /// The values are the engine's property ids (see CaptureManager._InitPropertyMap); ColorEnable
-    /// and BufferCount have none.
+    /// The values are the engine's property ids (see CaptureManager._InitPropertyMap); BufferCount
+    /// has none.
     /// </summary>
     public enum PropertyID
     {
@@ -102,7 +102,7 @@ namespace Capture
         CaptureEngine_PSNoCache = Codec,
         VIDEOPROCAMP_LIGHTINGCONDITIONS = Codec,
         PixelFormat = 30,
-        ColorEnable = 31,
+        ColorEnable = Zoom,
         BufferCount = 32
     }
 
