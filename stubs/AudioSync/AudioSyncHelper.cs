@@ -1,6 +1,6 @@
 // Stand-in for the outside source-sync library. It does no audio analysis: audio sync leaves
 // the begin times that the caller hands in as they are, and shooting-date sync orders each row's
-// clips by their files' times and starts them at their distance from the earliest file.
+// clips by when their files started and starts them at their distance from the earliest one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,11 +49,12 @@ namespace MultiCamCaptureEditor.Helper
         }
 
         /// <summary>
-        /// When the file was written. A missing file sorts last and follows the clip ahead of it.
+        /// When the file started: its last write, when recording stopped, less the clip's length. A
+        /// missing file sorts last and follows the clip ahead of it.
         /// </summary>
         private static DateTime FileTime(ClipInfo clipInfo)
         {
-            return File.Exists(clipInfo.FileName) ? File.GetLastWriteTime(clipInfo.FileName) : DateTime.MaxValue;
+            return File.Exists(clipInfo.FileName) ? File.GetLastWriteTime(clipInfo.FileName).AddSeconds(-clipInfo.dClipLen) : DateTime.MaxValue;
         }
     }
 }
