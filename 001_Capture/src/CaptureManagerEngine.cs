@@ -17,6 +17,8 @@ namespace Capture
 		static readonly object _instanceLock = new object();
 
 		readonly Dictionary<string, string> _filePaths = new Dictionary<string, string>();
+		readonly Dictionary<string, List<Action>> _presets = new Dictionary<string, List<Action>>();
+		unsafe ISampleBuffer* m_pMergedSample;
 
 		/// <summary>
 		/// Creates and initialises the one instance on first use. The program reads it once at start
@@ -53,9 +55,10 @@ namespace Capture
 		}
 
 		/// <summary>
-		/// The teardown at close: stops the players and devices and releases the bridge, recorders,
-		/// exporters, decoders and devices. The instance stays usable, since the program's timers
-		/// may still call in until the process ends.
+		/// The teardown at close: stops the players and devices, cancels the exports and releases
+		/// the bridge, recorders, decoders and devices. The exporters are not waited for: a running
+		/// one may be waiting on the UI thread, which calls this, and the process ends next. The
+		/// instance stays usable, since the program's timers may still call in until then.
 		/// </summary>
 		public static unsafe void Release()
 		{
@@ -64,12 +67,12 @@ namespace Capture
 			StopMCEBridge();
 			MCESample.Release(manager.m_pSample);
 			manager.m_pSample = null;
+			MCESample.Release(manager.m_pMergedSample);
+			manager.m_pMergedSample = null;
+			MCESample.Release(manager.m_pSeekSample);
+			manager.m_pSeekSample = null;
 			manager._Wait();
 			manager._CancelExport();
-			lock (manager.m_pExporterLock)
-				manager._ReleaseExporter(ref manager.m_pExporter);
-			lock (manager.m_pExporterLockForKeystroke)
-				manager._ReleaseExporter(ref manager.m_pExporterForKeystroke);
 			foreach (string deviceID in new List<string>(manager._cameras.Keys))
 				manager._Delete(deviceID, 0, IntPtr.Zero);
 			foreach (string deviceID in new List<string>(manager._microphones.Keys))
@@ -97,14 +100,15 @@ namespace Capture
 			foreach (MCEDeviceEntry entry in video ? MCEDevice.EnumerateCameras() : MCEDevice.EnumerateMicrophones())
 			{
 				DeviceStatus status = removed.Contains(entry.Id) ? DeviceStatus.Removed : DeviceStatus.WaitForConnect;
-				devices.Add(new DeviceInfo(entry.Serial, GetMultiLanguage(entry.Name), entry.Id, status, video ? SourceType.VideoCapture : SourceType.Audio));
+				devices.Add(new DeviceInfo(entry.Serial, GetMultiLanguage(entry.Name), entry.Id, status, !video ? SourceType.Audio : entry.Screen ? SourceType.Screen : SourceType.VideoCapture));
 			}
 			return devices;
 		}
 
 		/// <summary>
-		/// A setup with a monitor is a screen capture of its capture area (the whole first monitor
-		/// when no area is set); any other id must be a camera the engine enumerates.
+		/// A setup with a monitor is a screen capture of its capture area (the whole of that monitor
+		/// when no area is set, the first one when it is not connected); any other id must be a
+		/// camera the engine enumerates. Settings made before the camera existed are applied to it.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal unsafe bool _CreateCamera(string deviceID, CameraSetupInfo info)
@@ -112,14 +116,35 @@ namespace Capture
 			if (_cameras.ContainsKey(deviceID))
 				_Delete(deviceID, 0, IntPtr.Zero);
 			CaptureRect area = new CaptureRect();
-			if (info.MonitorIdentifer != null)
-				area = info.CapRect.IsValid ? info.CapRect : _EnumerateMoniter()[0].mRect;
+			if (info.MonitorIdentifer != null && info.CapRect.IsValid)
+				area = info.CapRect;
+			else if (info.MonitorIdentifer != null)
+			{
+				MonitorInfo[] monitors = _EnumerateMoniter();
+				area = (Array.Find(monitors, monitor => monitor.mIdentifer == info.MonitorIdentifer) ?? monitors[0]).mRect;
+			}
 			Camera* camera = MCEDevice.CreateCamera(deviceID, info.Width, info.Height, info.FrameRate, info.CodecType, area.Width, area.Height);
 			if (camera == null)
 				return false;
 			camera->Track = (long)info.MCCEHandle;
 			_cameras[deviceID] = new IntPtr(camera);
+			if (_presets.ContainsKey(deviceID))
+			{
+				foreach (Action preset in _presets[deviceID])
+					preset();
+				_presets.Remove(deviceID);
+			}
 			return true;
+		}
+
+		/// <summary>Keeps a setting made for an enumerated camera that is not created yet.</summary>
+		void _Preset(string deviceID, Action preset)
+		{
+			if (!Array.Exists(MCEDevice.EnumerateCameras(), entry => entry.Id == deviceID))
+				return;
+			if (!_presets.ContainsKey(deviceID))
+				_presets[deviceID] = new List<Action>();
+			_presets[deviceID].Add(preset);
 		}
 
 		/// <summary>subHwnd is the id of the track that shows the camera.</summary>
@@ -252,6 +277,8 @@ namespace Capture
 				camera->Width = width;
 				camera->Height = height;
 			}
+			else
+				_Preset(deviceID, () => _SetResolution(deviceID, width, height));
 		}
 
 		/// <summary>Codec name ("AVC", "MJPEG") to "WxH" to the frame rates offered at that size.</summary>
@@ -373,15 +400,21 @@ namespace Capture
 		}
 
 		/// <summary>
-		/// The stand-in engine measures the latency it was set to; a call with getOcrOnlyOne false
-		/// cancels the detection. The result arrives through OcrFinishedEvent after a second.
+		/// The stand-in engine measures the latency it was set to; the result arrives through
+		/// OcrFinishedEvent after a second. A call with getOcrOnlyOne false cancels the running
+		/// detection, which then reports Canceled.
 		/// </summary>
 		internal unsafe void _DoOcrDetect(string deviceID, [MarshalAs(UnmanagedType.U1)] bool getOcrOnlyOne)
 		{
+			if (!getOcrOnlyOne)
+			{
+				MCEDevice.CancelLatencyDetection();
+				return;
+			}
 			MCEDevice.DetectLatency(_GetCamera(deviceID), (tick, latency) =>
 			{
 				OcrInfo info = new OcrInfo();
-				if (getOcrOnlyOne && latency >= 0)
+				if (latency >= 0)
 				{
 					info = new OcrInfo(tick, latency);
 					info.eStatus = OCRStatus.OCR_STATUS_NEW_DATA;
@@ -397,6 +430,7 @@ namespace Capture
 		/// <summary>
 		/// Each property goes to its engine slot through _PropertyMap (alias names share a slot);
 		/// a property with no slot is not forwarded. Volume on a microphone is its input volume.
+		/// A camera that is not created yet gets the value when it is.
 		/// </summary>
 		internal unsafe void _SetProperty(string deviceID, PropertyID key, object value, [MarshalAs(UnmanagedType.U1)] bool bAuto)
 		{
@@ -411,6 +445,8 @@ namespace Capture
 			Camera* camera = _GetCamera(deviceID);
 			if (camera != null)
 				MCEDevice.SetProperty(camera, _PropertyMap[key], value is Enum ? Convert.ToInt32(value) : Convert.ToDouble(value), bAuto);
+			else
+				_Preset(deviceID, () => _SetProperty(deviceID, key, value, bAuto));
 		}
 
 		/// <summary>
@@ -779,7 +815,10 @@ namespace Capture
 
 		#region Frames
 
-		/// <summary>The frames, in the order given, composed at the project's size.</summary>
+		/// <summary>
+		/// The frames, in the order given, composed at the project's size. The merged frame stays
+		/// Capture's: it is released when the next one is made.
+		/// </summary>
 		public static unsafe FrameData MergeFrames(List<FrameInfo> frames)
 		{
 			ISampleBuffer*[] layers = new ISampleBuffer*[frames.Count];
@@ -792,15 +831,22 @@ namespace Capture
 				width[index] = frames[index].scale_width;
 				height[index] = frames[index].scale_height;
 			}
-			return new FrameData(MCESample.Merge(_instance.m_Proj.width, _instance.m_Proj.height, layers, left, top, width, height));
+			MCESample.Release(_instance.m_pMergedSample);
+			_instance.m_pMergedSample = MCESample.Merge(_instance.m_Proj.width, _instance.m_Proj.height, layers, left, top, width, height);
+			return new FrameData(_instance.m_pMergedSample);
 		}
 
-		/// <summary>The foreground (which may be empty) over the back frame, both full size.</summary>
+		/// <summary>
+		/// The foreground (which may be empty) over the back frame, both full size; released when
+		/// the next one is made, as in MergeFrames.
+		/// </summary>
 		public static unsafe FrameData MergeSeekFrames(FrameData back, FrameData fore)
 		{
 			ISampleBuffer*[] layers = new ISampleBuffer*[] { back.buffer, fore.buffer };
 			double[] origin = new double[] { 0, 0 }, full = new double[] { 1, 1 };
-			return new FrameData(MCESample.Merge(back.width, back.height, layers, origin, origin, full, full));
+			MCESample.Release(_instance.m_pSeekSample);
+			_instance.m_pSeekSample = MCESample.Merge(back.width, back.height, layers, origin, origin, full, full);
+			return new FrameData(_instance.m_pSeekSample);
 		}
 
 		static unsafe ISampleBuffer* _CreateBlackBitmap(uint width, uint height)

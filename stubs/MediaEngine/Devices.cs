@@ -1,9 +1,11 @@
-// Stand-in for the capture devices and OS services behind the native engine: one camera, one
-// microphone and one 1920x1080 monitor. The camera gives solid-colour frames at its set size; its
-// property values live in the Camera struct, one slot per native property id.
+// Stand-in for the capture devices and OS services behind the native engine: the program's own
+// virtual screen-capture device, one camera, one microphone and one 1920x1080 monitor. The camera
+// gives solid-colour frames at its set size; its property values live in the Camera struct, one
+// slot per native property id.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 
 public class MCEDeviceEntry
@@ -11,6 +13,8 @@ public class MCEDeviceEntry
     public string Id;
     public string Name;
     public string Serial;
+    /// <summary>The program's own virtual screen-capture device.</summary>
+    public bool Screen;
 }
 
 public class MCEFormat
@@ -27,12 +31,16 @@ public static unsafe class MCEDevice
     public const int PropAntiFlicker = 9, PropVolume = 20, PropFrameRate = 24, PropLatency = 28, PropCodec = 29;
     public const int CodecAVC = 1, CodecMJPEG = 2;
 
+    static readonly MCEDeviceEntry s_screen = new MCEDeviceEntry { Id = "standin-screen-0", Name = "Stand-in Screen Capture", Serial = "standin-virtual", Screen = true };
     static readonly MCEDeviceEntry s_camera = new MCEDeviceEntry { Id = "standin-camera-0", Name = "Stand-in Camera", Serial = "standin-0" };
     static readonly MCEDeviceEntry s_microphone = new MCEDeviceEntry { Id = "standin-microphone-0", Name = "Stand-in Microphone", Serial = "standin-0" };
 
+    static CancellationTokenSource s_detection = new CancellationTokenSource();
+
+    /// <summary>The virtual screen-capture device comes first, as where the program is installed.</summary>
     public static MCEDeviceEntry[] EnumerateCameras()
     {
-        return new MCEDeviceEntry[] { s_camera };
+        return new MCEDeviceEntry[] { s_screen, s_camera };
     }
 
     public static MCEDeviceEntry[] EnumerateMicrophones()
@@ -100,7 +108,7 @@ public static unsafe class MCEDevice
     /// <summary>The moniker of an enumerated device; the stand-in devices are no DV camcorders.</summary>
     public static IMoniker* GetMoniker(string deviceId)
     {
-        if (deviceId != s_camera.Id && deviceId != s_microphone.Id)
+        if (deviceId != s_screen.Id && deviceId != s_camera.Id && deviceId != s_microphone.Id)
             return null;
         return Native.New<IMoniker>();
     }
@@ -156,12 +164,20 @@ public static unsafe class MCEDevice
 
     /// <summary>
     /// The OCR latency check. The engine reads a clock that the camera films; the stand-in camera
-    /// films none, so a second later it reports the latency the camera is set to (-1: no camera).
+    /// films none, so a second later it reports the latency the camera is set to (-1: no camera,
+    /// or cancelled).
     /// </summary>
     public static void DetectLatency(Camera* camera, Action<long, int> done)
     {
         int latency = camera == null ? -1 : (int)camera->Value[PropLatency];
-        Task.Delay(1000).ContinueWith(task => done(Environment.TickCount64, latency));
+        s_detection = new CancellationTokenSource();
+        Task.Delay(1000, s_detection.Token).ContinueWith(task => done(Environment.TickCount64, task.IsCanceled ? -1 : latency));
+    }
+
+    /// <summary>Ends the running latency check at once.</summary>
+    public static void CancelLatencyDetection()
+    {
+        s_detection.Cancel();
     }
 
     static int ColorDistance(uint a, uint b)

@@ -20,16 +20,25 @@ public class CaptureTests
         return folder;
     }
 
-    static string AddCamera(int width, int height)
+    static string CameraId()
     {
-        string id = CaptureManager.EnumerateDeviced(DeviceType.VideoCapture).Single().ID;
-        CameraSetupInfo setup = new CameraSetupInfo();
-        setup.Width = width;
-        setup.Height = height;
+        return CaptureManager.EnumerateDeviced(DeviceType.VideoCapture).Single(device => device.Sourcetype == SourceType.Camera).ID;
+    }
+
+    static string AddCamera(string id, CameraSetupInfo setup)
+    {
         Assert.True(CaptureManager.CreateCamera(id, setup));
         Assert.Equal(0, CaptureManager.Connect(id, IntPtr.Zero, new IntPtr((long)TrackId)));
         Assert.True(CaptureManager.Preview(id));
         return id;
+    }
+
+    static string AddCamera(int width, int height)
+    {
+        CameraSetupInfo setup = new CameraSetupInfo();
+        setup.Width = width;
+        setup.Height = height;
+        return AddCamera(CameraId(), setup);
     }
 
     static List<MccTrack> BlackTrack(double duration)
@@ -86,6 +95,61 @@ public class CaptureTests
         CaptureManager.GetResolution(id, ref width, ref height);
         Assert.Equal((1280, 720), (width, height));
         Assert.Contains("1280x720", CaptureManager.EnumerateResolution(id)["MJPEG"].Keys);
+        CaptureManager.Delete(id, 0, new IntPtr((long)TrackId));
+    }
+
+    [Fact]
+    public void VideoDevicesListTheScreenCaptureFirstThenTheCameras()
+    {
+        IList<DeviceInfo> devices = CaptureManager.EnumerateDeviced(DeviceType.VideoCapture);
+
+        Assert.Equal(SourceType.Screen, devices[0].Sourcetype);
+        Assert.Equal(new[] { CameraId() }, devices.Skip(1).Select(device => device.ID));
+        MonitorInfo monitor = CaptureManager.EnumerateMoniter().First();
+        CameraSetupInfo setup = new CameraSetupInfo();
+        setup.MonitorIdentifer = monitor.mIdentifer;
+        string screen = AddCamera(devices[0].ID, setup);
+        FrameData frame = CaptureManager.GetFrameData(screen, new IntPtr((long)TrackId));
+        Assert.Equal((monitor.mRect.Width, monitor.mRect.Height), (frame.width, frame.height));
+        frame.Release();
+        CaptureManager.Delete(screen, 0, new IntPtr((long)TrackId));
+    }
+
+    [Fact]
+    public void SettingsMadeBeforeTheCameraIsCreatedAreTheOnesItGets()
+    {
+        string id = CameraId();
+        CaptureManager.SetResolution(id, 640, 480);
+        CaptureManager.SetProperty(id, PropertyID.SourceAttributes_CommonFrameRate, 15.0, true);
+        CaptureManager.SetProperty(id, PropertyID.CaptureEngine_PSNoCache, CodecType.MPEGSS, true);
+
+        AddCamera(id, new CameraSetupInfo());
+
+        int width = 0, height = 0;
+        CaptureManager.GetResolution(id, ref width, ref height);
+        Assert.Equal((640, 480), (width, height));
+        object frameRate = 0.0;
+        CaptureManager.GetProperty(id, PropertyID.FrameRate, ref frameRate);
+        Assert.Equal(15.0, frameRate);
+        Assert.Equal("avi", CaptureManager.GetFileExtentsion(id));
+        CaptureManager.Delete(id, 0, new IntPtr((long)TrackId));
+    }
+
+    [Fact]
+    public void ACancelledLatencyDetectionReportsCanceledAndNoResult()
+    {
+        string id = AddCamera(0, 0);
+        CaptureManager.SetProperty(id, PropertyID.Latency, 60);
+        List<OCRStatus> reports = new List<OCRStatus>();
+        CaptureManager.OcrFinishedEvent = info => { lock (reports) reports.Add(info.eStatus); };
+
+        CaptureManager.DoOcrDetect(id, true);
+        CaptureManager.DoOcrDetect(id, false);
+
+        Thread.Sleep(1500);
+        CaptureManager.OcrFinishedEvent = null;
+        lock (reports)
+            Assert.Equal(new[] { OCRStatus.Canceled }, reports);
         CaptureManager.Delete(id, 0, new IntPtr((long)TrackId));
     }
 
