@@ -307,15 +307,16 @@ namespace MultiCamCaptureEditor.Library
                 return;
             double clipOut = Math.Min(time + CaptureManager.GetProjectSetting().imageDuration, ranges[rangeIndex].clipOut);
 
-            TitleUndoRedoItem undoItem = new TitleUndoRedoItem(TitleActionType.ClipAdd);
-            undoItem.OldSequence = DocumentActions.GetReproduction(DocId);
             if (titleTrack == null)
             {
                 // A new document has no title track: the first title makes it, and the timeline
-                // gets its row.
+                // gets its row. It is made before the undo snapshot, so undo keeps the track
+                // that the preview's title camera shows.
                 titleTrack = document.Sequence.AddTitleTrack();
                 (TimelineControl._timeLineControl.DataContext as SequenceModel).OnDocumentChanged(null, null);
             }
+            TitleUndoRedoItem undoItem = new TitleUndoRedoItem(TitleActionType.ClipAdd);
+            undoItem.OldSequence = DocumentActions.GetReproduction(DocId);
             titleTrack.RemoveClipBetween(time, clipOut);
             foreach (Clip other in titleTrack.Clips)
             {
