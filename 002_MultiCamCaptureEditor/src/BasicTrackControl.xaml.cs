@@ -1765,15 +1765,15 @@ namespace MultiCamCaptureEditor
         {
             Border border = sender as Border;
             Point positionInBorder = e.GetPosition(border);
-            string fileName = null;
+            TxItemModel draggedItem = null;
             if (PreviewControl._previewControl.IsRecording && PreviewControl._previewControl.IsRecordView)
             {
                 return;
             }
 
-            if (e.Data.GetDataPresent(DataFormats.StringFormat))
+            if (e.Data.GetDataPresent(typeof(TxItemModel)))
             {
-                fileName = (string)e.Data.GetData(DataFormats.StringFormat);
+                draggedItem = (TxItemModel)e.Data.GetData(typeof(TxItemModel));
             }
             else
                 return;
@@ -1794,7 +1794,7 @@ namespace MultiCamCaptureEditor
             else
                 left = false;
 
-            TxItemModel transitionItem = new TxItemModel(TxStyleManager.TX_MODELS.Find(item => item.FileName == fileName));
+            TxItemModel transitionItem = new TxItemModel(draggedItem);
             CreateTxClip(clipModel, transitionItem, left, true, false);
 
         }

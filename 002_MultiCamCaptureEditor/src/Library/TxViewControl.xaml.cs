@@ -66,12 +66,12 @@ namespace MultiCamCaptureEditor.Library
             if (grid != null && e.LeftButton == MouseButtonState.Pressed)
             {
                 // Drop on the main container is turned off before the drag starts. DoDragDrop
-                // blocks until the drop completes, and the dragged data is the effect's FileName
-                // string.
+                // blocks until the drop completes, and the dragged data is the effect's
+                // TxItemModel, since the Slide entries share one FileName.
                 MainWindow._mainWindow.mainContainer.AllowDrop = false;
                 // The cast assumes each item Grid has a TxItemModel as its DataContext; any other
                 // context makes this line throw.
-                DragDrop.DoDragDrop(grid, (grid.DataContext as TxItemModel).FileName, DragDropEffects.All);
+                DragDrop.DoDragDrop(grid, grid.DataContext as TxItemModel, DragDropEffects.All);
             }
         }
 
