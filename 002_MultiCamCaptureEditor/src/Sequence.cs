@@ -552,9 +552,8 @@ namespace MultiCamCaptureEditor
             {
                 Track track = Track.CopyTrack(_trackList[i]);
                 // Copied tracks must land at the same indexes as the originals, because clips
-                // below are placed by index i. This holds while PIP tracks sit together right
-                // after track 0.
-                sequence.AddTrack(track);
+                // below are placed by index i; they keep their names.
+                sequence.AddTrack(track, i);
 
             }
 

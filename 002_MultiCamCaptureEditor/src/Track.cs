@@ -591,6 +591,8 @@ namespace MultiCamCaptureEditor
             newTrack.KeystrokeEnable = track.KeystrokeEnable;
             newTrack.FontColor = track.FontColor;
             newTrack.BackgroundColor = track.BackgroundColor;
+            newTrack.FontSize = track.FontSize;
+            newTrack.FontFamily = track.FontFamily;
 
              // Device infos are rebuilt so the copy does not share them; null stays null.
              if(track.AudioInfo != null)
