@@ -1908,15 +1908,16 @@ namespace MultiCamCaptureEditor
 		}
 
 		/// <summary>
-		/// Handles the blank and black items. During a live recording in record view it starts a
-		/// growing clip at the playhead. Otherwise BlankOrBlackChange fills the span.
+		/// Handles the blank and black items and the library's Blank and Black buttons. During a
+		/// live recording in record view it starts a growing clip at the playhead. Otherwise
+		/// BlankOrBlackChange fills the span.
 		/// </summary>
 		public void OnBlackWhiteTapped(object sender, RoutedEventArgs e)
 		{
 			if (PreviewControl._previewControl.IsExporting) return;
 			if (!Controls.Settings.Settings.Instance.IsCanSelectSourceItem) return;
 
-			bool isBlack = (sender as SourceItem).IsBlackItem;
+			bool isBlack = (sender as SourceItem)?.IsBlackItem ?? (sender == LibraryControl._libraryControl.BlackButton || sender == LibraryControl._libraryControl.BlackButtonCopy);
 
 			ulong desTrackId = SelectTrackId;
 			SequenceModel sequenceModel = this.DataContext as SequenceModel;
