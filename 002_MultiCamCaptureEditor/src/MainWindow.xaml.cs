@@ -1631,6 +1631,7 @@ namespace MultiCamCaptureEditor
         private bool IsMonitorResolutionChange()
         {
             List<Capture.MonitorInfo> oldMonitors = AppSettings.Instance.MonitorInfos;
+            bool changed = false;
             foreach (Capture.MonitorInfo monitor in Capture.CaptureManager.EnumerateMoniter())
             {
                 for (int i = 0; i < oldMonitors.Count; i++)
@@ -1639,52 +1640,49 @@ namespace MultiCamCaptureEditor
                         continue;
 
                     // A monitor counts as changed when its identifier is in the saved list but its
-                    // rect is different. When that happens, full-screen captures on every current
-                    // monitor are rebuilt from that monitor's rect. Monitors missing from the
-                    // saved list are left to IsMonitorCountChange.
+                    // rect is different. When that happens, the full-screen captures on it are
+                    // rebuilt from its new rect; they are the items whose setup names it (cameras
+                    // name no monitor, black and blank have no VideoInfo). Monitors missing from
+                    // the saved list are left to IsMonitorCountChange.
                     if (!oldMonitors[i].mRect.Equals(monitor.mRect))
                     {
-                        foreach (Capture.MonitorInfo screen in Capture.CaptureManager.EnumerateMoniter())
+                        foreach (object child in LibraryControl._libraryControl.SourceItemPanel.Children)
                         {
-                            foreach (object child in LibraryControl._libraryControl.SourceItemPanel.Children)
+                            SourceItem item = child as SourceItem;
+                            if (item.VideoInfo != null
+                                && item.SetupInfo.Handle == ScreenSettings_Dialog.FULLSCREEN_HANDLE
+                                && monitor.mIdentifer.Equals(item.SetupInfo.MonitorIdentifer))
                             {
-                                SourceItem item = child as SourceItem;
-                                if (item.VideoInfo.Sourcetype == Capture.SourceType.ScreenCapture
-                                    && item.SetupInfo.Handle == ScreenSettings_Dialog.FULLSCREEN_HANDLE
-                                    && item.SetupInfo.MonitorIdentifer.Equals(screen.mIdentifer))
+                                ulong trackId = item.TrackId;
+                                StopRecordForError(trackId);
+
+                                // If the settings dialog is showing this track, its pending
+                                // SetupInfo is used, and the dialog's list is refreshed after
+                                // the rebuild.
+                                bool dialogShown = ScreenSettings_Dialog._screenSettings_Dialog.IsThisShow(trackId);
+                                if (dialogShown)
+                                    item.SetupInfo = ScreenSettings_Dialog._screenSettings_Dialog.SetupInfo;
+
+                                ScreenSettings_Dialog.RECT rect = default(ScreenSettings_Dialog.RECT);
+                                rect.top = monitor.mRect.top;
+                                rect.bottom = monitor.mRect.bottom;
+                                rect.left = monitor.mRect.left;
+                                rect.right = monitor.mRect.right;
+                                RecreateScreenCapture(item, rect);
+
+                                if (dialogShown)
                                 {
-                                    ulong trackId = item.TrackId;
-                                    StopRecordForError(trackId);
-
-                                    // If the settings dialog is showing this track, its pending
-                                    // SetupInfo is used, and the dialog's list is refreshed after
-                                    // the rebuild.
-                                    bool dialogShown = ScreenSettings_Dialog._screenSettings_Dialog.IsThisShow(trackId);
-                                    if (dialogShown)
-                                        item.SetupInfo = ScreenSettings_Dialog._screenSettings_Dialog.SetupInfo;
-
-                                    ScreenSettings_Dialog.RECT rect = default(ScreenSettings_Dialog.RECT);
-                                    rect.top = screen.mRect.top;
-                                    rect.bottom = screen.mRect.bottom;
-                                    rect.left = screen.mRect.left;
-                                    rect.right = screen.mRect.right;
-                                    RecreateScreenCapture(item, rect);
-
-                                    if (dialogShown)
-                                    {
-                                        ScreenSettings_Dialog._screenSettings_Dialog.UpdateSettingList(trackId);
-                                        ScreenSettings_Dialog._screenSettings_Dialog.selectChangeApply = true;
-                                    }
-                                    break;
+                                    ScreenSettings_Dialog._screenSettings_Dialog.UpdateSettingList(trackId);
+                                    ScreenSettings_Dialog._screenSettings_Dialog.selectChangeApply = true;
                                 }
                             }
                         }
-                        return true;
+                        changed = true;
                     }
                     break;
                 }
             }
-            return false;
+            return changed;
         }
 
         private bool IsMonitorCountChange()
