@@ -1360,6 +1360,9 @@ namespace MultiCamCaptureEditor
 
         private void DetachZoomOpenButton_Click(object sender, RoutedEventArgs e)
         {
+            // Without a BRIVERIA screen pad the button stays visible on the detached page, and
+            // the panel can be detached only once.
+            if (MainWindow._mainWindow.isMulti) return;
             MainWindow._mainWindow.isMoveScreenPad = true;
 
             MainWindow._mainWindow.sourcePanelDetach(false);
