@@ -133,14 +133,16 @@ namespace MultiCamCaptureEditor
                 contentDialog.ShowDialog();
                 if (SettingManager.GetData().SaveEnum == SaveEnum.Yes)
                 {
-                    // This branch records dealClose, and filepath is used only on the No and
-                    // unchanged branches.
-                    SettingManager.GetData().SaveDeal = SaveDeal.dealClose;
+                    // No deal runs after the save; the clicked project is opened here once the
+                    // save has cleared isChange (a cancelled save leaves it set and opens nothing).
+                    SettingManager.GetData().SaveDeal = SaveDeal.dealNo;
                     if (PreviewControl._previewControl.IsRecording)
                     {
                         await StopRecord();
                     }
                     SaveAsControl._saveAsControl.SaveAsMCCE();
+                    if (!PreviewControl._previewControl.isChange)
+                        OpenFileAsync(filepath);
                 }
                 else if (SettingManager.GetData().SaveEnum == SaveEnum.No)
                 {
