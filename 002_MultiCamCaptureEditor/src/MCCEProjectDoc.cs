@@ -549,9 +549,10 @@ namespace MultiCamCaptureEditor
             else if (c.clipType == Clip.ClipType.Transition)
             {
                 //通过文件名来找到具体的转场样式
-                TxItemModel model = TxStyleManager.TX_MODELS.Find(item => item.FileName.Equals((c as MCCEProjectTimelineClip).TxFileName));
-                // A style is found by file name among the loaded transition models. A file naming
-                // an unknown style loses that transition.
+                TxItemModel model = TxStyleManager.TX_MODELS.Find(item => item.FileName.Equals((c as MCCEProjectTimelineClip).TxFileName) && item.Direction == (c as MCCEProjectTimelineClip).TxDirection);
+                // A style is found by file name and direction among the loaded transition models
+                // (the Slide styles share one file). A file naming an unknown style loses that
+                // transition.
                 if (model == null) return null;
 
                 //使用全新的模型创建转场片段
