@@ -25,13 +25,17 @@ namespace msclr.interop
         {
             // Each entry that implements IDisposable is disposed in list order; entries of any
             // other type are skipped and stay in the list.
-            foreach (object item in _clean_up_list)
+            LinkedListNode<object> node = _clean_up_list.First;
+            while (node != null)
             {
-                IDisposable disposable = item as IDisposable;
+                LinkedListNode<object> next = node.Next;
+                IDisposable disposable = node.Value as IDisposable;
                 if (disposable != null)
                 {
+                    _clean_up_list.Remove(node);
                     disposable.Dispose();
                 }
+                node = next;
             }
         }
 
@@ -74,6 +78,10 @@ namespace msclr.interop
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
+            if (_ptr == null)
+            {
+                return;
+            }
             if (disposing)
             {
                 Module1.fij((void*)_ptr);
@@ -82,6 +90,7 @@ namespace msclr.interop
             {
                 FreeBuffer();
             }
+            _ptr = null;
         }
 
         public void Dispose()
