@@ -763,7 +763,7 @@ namespace MultiCamCaptureEditor
             ClipModel dragItem = e.Data.GetData(typeof(ClipModel)) as ClipModel;
             ClipModel dropItem = ((ListBoxItem)sender).DataContext as ClipModel;
             Track track = dropItem.ClipTrack;
-            if (dragItem.ClipTrack.Type != track.Type) e.Effects = DragDropEffects.None;
+            if (dragItem == null || dragItem.ClipTrack.Type != track.Type) e.Effects = DragDropEffects.None;
             else e.Effects = DragDropEffects.Move;
             e.Handled = true;
         }
