@@ -127,6 +127,8 @@ namespace MultiCamCaptureEditor
         {
             TrackId = UInt64.MaxValue;
             camera = null;
+            CompositionTarget.Rendering -= OnRender;
+            CaptureManager.OcrFinishedEvent -= OnOcrFinished;
         }
     }
 }
