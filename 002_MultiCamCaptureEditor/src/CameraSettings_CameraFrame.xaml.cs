@@ -438,7 +438,6 @@ namespace MultiCamCaptureEditor
                 // Read before ListCopy clears FrameRateList. The previous rate is kept when the
                 // new resolution offers it; otherwise the last rate is chosen.
                 object frameRate = FrameRate.SelectedItem;
-                if (frameRate == null) return;
                 List<int> frameKeys = new List<int>(FrameInfo[encodeKey][resolutionKey]);
                 if (frameKeys.Count > 0)
                 {
@@ -446,7 +445,7 @@ namespace MultiCamCaptureEditor
                     for (int i = 0; i < frameKeys.Count; i++)
                     {
                         int key = frameKeys[i];
-                        if ((int)frameRate == key)
+                        if (frameRate != null && (int)frameRate == key)
                         {
                             FrameRate.SelectedIndex = i;
                             return;
@@ -494,6 +493,7 @@ namespace MultiCamCaptureEditor
                 return;
 
             _inited = false;
+            _settingBackup = new CameraSetting();
             if (_addCamera)
             {
                 AddCameraInit();
@@ -503,7 +503,6 @@ namespace MultiCamCaptureEditor
                 ConfigCameraInit();
             }
 
-            _settingBackup = new CameraSetting();
             GetSelection(ref _settingBackup);
 
             isInitalize = false;
