@@ -454,8 +454,8 @@ namespace MultiCamCaptureEditor
                 this.Width = this.Height / 752 * 1260; //Width>1260 for Simplified Chinese
             }
 
-            this.Top = screen.WorkingArea.Top + (screen.WorkingArea.Height * dy - this.Height) * 0.5;
-            this.Left = screen.WorkingArea.Left + (screen.WorkingArea.Width * dx - this.Width) * 0.5;
+            this.Top = screen.WorkingArea.Top * dy + (screen.WorkingArea.Height * dy - this.Height) * 0.5;
+            this.Left = screen.WorkingArea.Left * dx + (screen.WorkingArea.Width * dx - this.Width) * 0.5;
 
             // The record button stays disabled while the dialog is open; _this_Unloaded restores
             // its state.
