@@ -510,7 +510,7 @@ namespace MultiCamCaptureEditor
 
             // The cast to int lets Math.Abs handle short.MinValue, which would overflow as a
             // short.
-            int peak = wave.Max(s => Math.Abs((int)s));
+            int peak = wave.Count == 0 ? 0 : wave.Max(s => Math.Abs((int)s));
             double scale;
             if (peak == 0)
                 scale = 0;
