@@ -95,6 +95,9 @@ namespace MultiCamCaptureEditor.Controls.Dialog
         private void this_UnLoaded(object sender, RoutedEventArgs e)
         {
             DataContextChanged -= OnDataContextChanged;
+            CaptureSetting setting = DataContext as CaptureSetting;
+            if (setting != null)
+                setting.PropertyChanged -= OnDataContextPropertyChanged;
             // Rendering is a static event, so the handler must be removed here or the window stays
             // referenced and keeps being called.
             CompositionTarget.Rendering -= CompositionTarget_Rendering;
@@ -148,10 +151,10 @@ namespace MultiCamCaptureEditor.Controls.Dialog
             var b = canvas.Children[0] as Border;
             if (b == null)
                 return;
-            // The border is placed relative to the window's own Left/Top and uses the same DPI
-            // factor as ResetPlace.
-            Canvas.SetLeft(b, (rec.Left - Left) / (Settings.Settings.Instance.DpiX/96));
-            Canvas.SetTop(b, (rec.Top - Top) / (Settings.Settings.Instance.DpiY /96));
+            // The border is placed relative to the window's own Left/Top; rec is in screen pixels, so it
+            // is divided by the same DPI factor as ResetPlace before Left/Top is subtracted.
+            Canvas.SetLeft(b, rec.Left / (Settings.Settings.Instance.DpiX/96) - Left);
+            Canvas.SetTop(b, rec.Top / (Settings.Settings.Instance.DpiY /96) - Top);
             b.Width = rec.Width/ (Settings.Settings.Instance.DpiX/96);
             b.Height = rec.Height/(Settings.Settings.Instance.DpiY/96);
         }
