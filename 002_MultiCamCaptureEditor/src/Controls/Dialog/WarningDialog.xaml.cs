@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -224,9 +225,12 @@ namespace MultiCamCaptureEditor.Controls.Dialog
         {
             // DialogResult can only be set on a window opened with ShowDialog, and setting it
             // closes that window. A window opened with Show has to be closed directly.
+            // IsThreadModal is also true while another window is modal, so that case is closed
+            // directly too.
             if( ComponentDispatcher.IsThreadModal)
             {
-                DialogResult = true;
+                try { DialogResult = true; }
+                catch (InvalidOperationException) { this.Close(); }
             }
             else
             {
@@ -240,7 +244,8 @@ namespace MultiCamCaptureEditor.Controls.Dialog
             // a title-bar close from OK.
             if (ComponentDispatcher.IsThreadModal)
             {
-                DialogResult = false;
+                try { DialogResult = false; }
+                catch (InvalidOperationException) { this.Close(); }
             }
             else
             {
