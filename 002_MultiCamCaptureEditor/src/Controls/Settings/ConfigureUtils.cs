@@ -178,9 +178,10 @@ namespace MultiCamCaptureEditor.Controls.Settings
                     proc.StartInfo.UseShellExecute = true;
                     proc.StartInfo.Verb = "runas";
                 }
-                // A declined elevation prompt or a failed start throws here and is swallowed
-                // below. The exit code of regsvr32 is never read, so true means the decoder was
-                // copied, not that it registered.
+                // A declined elevation prompt or a failed start throws here; the catch below
+                // removes the copy so a later call tries again, and returns false. The exit code
+                // of regsvr32 is never read, so true means the decoder was copied, not that it
+                // registered.
                 proc.Start();
                 // Blocks the calling thread until regsvr32 ends.
                 proc.WaitForExit();
@@ -188,7 +189,10 @@ namespace MultiCamCaptureEditor.Controls.Settings
                 proc.Dispose();
             }
             catch (Exception)
-            { }
+            {
+                File.Delete(newDllPath);
+                return false;
+            }
             return true;
         }
 
@@ -736,7 +740,7 @@ namespace MultiCamCaptureEditor.Controls.Settings
             // stored as UTF-8 and read back as UTF-8 with no code-page conversion. Non-ASCII paths
             // round-trip only while values are both written and read through this pair of helpers.
             byte[] temp = new byte[1024];
-            GetPrivateProfileString(section, key, System.Text.Encoding.UTF8.GetBytes(defaultValue),
+            GetPrivateProfileString(section, key, System.Text.Encoding.UTF8.GetBytes(defaultValue + "\0"),
                 temp, 1024, ConfigureUtils.SettingsFileName);
             string nResult = System.Text.Encoding.UTF8.GetString(temp);
             // The 1024-byte buffer starts zeroed and the API fills only part of it, so the unused
@@ -754,7 +758,7 @@ namespace MultiCamCaptureEditor.Controls.Settings
         {
             // Read this value back only through GetString. The string overloads would read the
             // same bytes in the ANSI code page.
-            byte[] temp = System.Text.Encoding.UTF8.GetBytes(value);
+            byte[] temp = System.Text.Encoding.UTF8.GetBytes(value + "\0");
             WritePrivateProfileString(section, key, temp, ConfigureUtils.SettingsFileName);
         }
 
