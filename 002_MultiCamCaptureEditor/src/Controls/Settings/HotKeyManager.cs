@@ -54,9 +54,9 @@ namespace MultiCamCaptureEditor.Controls.Settings
         {
             try
             {
-                // Only the document's first child is checked, so an XML declaration or comment
-                // before the HotKey element loads nothing.
-                XmlElement topNode = xml.FirstChild as XmlElement;
+                // Only the document's root element is checked; an XML declaration or comment
+                // before the HotKey element is skipped.
+                XmlElement topNode = xml.DocumentElement;
                 if (topNode != null && topNode.Name == "HotKey" && topNode.HasChildNodes)
                 {
                     foreach (object nodeObj in topNode.ChildNodes)
