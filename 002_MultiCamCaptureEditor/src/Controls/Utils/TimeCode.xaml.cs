@@ -141,7 +141,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
                 startTimeCode();
             double newTime = currentTime;
             // Step size follows the last focused field: hour 3600 s, minute 60 s, second 1 s,
-            // frame 1/30 s.
+            // frame 1/(timeline frame rate) s.
             switch (lastFocusedIndex)
             {
                 case 1:
@@ -157,7 +157,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
                     break;
 
                 case 4:
-                    newTime += 1.0 / 30;
+                    newTime += 1.0 / CaptureManager.GetTimelineFrameRate();
                     break;
 
             }
@@ -224,7 +224,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
                     break;
 
                 case 4:
-                    newTime -= 1.0 / 30;
+                    newTime -= 1.0 / CaptureManager.GetTimelineFrameRate();
                     break;
 
             }
@@ -381,7 +381,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
             int tempVal;
 
             // TryParse leaves 0 for an unparsable field, so that part counts as 0. Example: "01",
-            // "02", "03", "015" gives 3600 + 120 + 3 + 0.5 = 3723.5 s.
+            // "02", "03", "015" gives 3600 + 120 + 3 + 0.5 = 3723.5 s at 30 fps.
             int.TryParse(hourTextBox.Text, out tempVal);
             newVal = tempVal * 3600;
 
@@ -392,7 +392,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
             newVal += tempVal;
 
             int.TryParse(frameTextBox.Text, out tempVal);
-            newVal += tempVal / 30.0;
+            newVal += tempVal / CaptureManager.GetTimelineFrameRate();
 
             return newVal;
 
@@ -615,7 +615,7 @@ namespace MultiCamCaptureEditor.Controls.Utils
                     int.TryParse(frameTextBox.Text, out tempVal);
                     int move = tempVal * 10 + currNum - currentFrame;
                     if (OnTimeChange != null)
-                        OnTimeChange(currentTime + move * 1.0 / 30.0);
+                        OnTimeChange(currentTime + move / CaptureManager.GetTimelineFrameRate());
                     // After the frame field, focus wraps around to the hour field.
                     hourTextBox.Focus();
                     insertKeyCount = 0;
