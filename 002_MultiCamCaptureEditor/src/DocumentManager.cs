@@ -90,7 +90,10 @@ namespace MultiCamCaptureEditor
                 return;
             doc.Close();
             _docDic.Remove(docId);
-            _latestDocID = docId -1;
+            _latestDocID = -1;
+            foreach (var id in _docDic.Keys)
+                if (id > _latestDocID)
+                    _latestDocID = id;
         }
 
         ///
