@@ -62,7 +62,7 @@ namespace MultiCamCaptureEditor
 
         /// <summary>
         /// Static, so one counter serves every panel. It is reset when the name box loses focus, in
-        /// UpdateProjectName, and on a reset export.
+        /// UpdateProjectName, when an export path is chosen, and on a reset export.
         /// </summary>
         static int _ExportCount = 0;
 
@@ -107,20 +107,22 @@ namespace MultiCamCaptureEditor
             settingData.InitializeWithProjectSetting(Capture.CaptureManager.GetProjectSetting());
 
             Capture.ProjectSetting projectSetting = Capture.CaptureManager.GetProjectSetting();
+            int formatIndex = projectSetting.formatIndex;
+            int resolutionIndex = projectSetting.resolutionIndex;
+
+            SaveName.Text = projectSetting.projectName;
+            FileLocationTextBox.Text = projectSetting.exportPath;
 
             format.ItemsSource = formats;
             // The list is set from the stored format before the format selection is made. The list
             // is then correct even when the selection does not change and no event fires. A stored
             // formatIndex outside 0..6 throws here.
-            resolution.ItemsSource = resolutions[Capture.CaptureManager.GetProjectSetting().formatIndex];
+            resolution.ItemsSource = resolutions[formatIndex];
 
-            format.SelectedIndex = Capture.CaptureManager.GetProjectSetting().formatIndex;
+            format.SelectedIndex = formatIndex;
             // Assigned after the format index because the format handler sets the resolution
             // selection back to 0. In that order the stored resolution is the one left selected.
-            resolution.SelectedIndex = Capture.CaptureManager.GetProjectSetting().resolutionIndex;
-
-            SaveName.Text = Capture.CaptureManager.GetProjectSetting().projectName;
-            FileLocationTextBox.Text = Capture.CaptureManager.GetProjectSetting().exportPath;
+            resolution.SelectedIndex = resolutionIndex;
         }
 
 
@@ -891,6 +893,7 @@ namespace MultiCamCaptureEditor
                 // stored together, so this is the path that changes the export folder.
                 SaveName.Text = Path.GetFileNameWithoutExtension(fileName);
                 FileLocationTextBox.Text = Path.GetDirectoryName(fileName);
+                _ExportCount = 0;
 
                 SetProjectSetting(format.SelectedIndex, resolution.SelectedIndex, SaveName.Text, FileLocationTextBox.Text);
             }
