@@ -15,8 +15,12 @@ namespace MultiCamCaptureEditor
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             // The item must be a TrackHeadModel. Any other item gives null here, and the
-            // subscription below then throws.
+            // base selection is used instead.
             TrackHeadModel model = item as TrackHeadModel;
+            if (model == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
             // Declared null first so the delegate can refer to itself and unsubscribe.
             PropertyChangedEventHandler handler = null;
             handler = delegate (object s, PropertyChangedEventArgs e)
