@@ -221,14 +221,15 @@ namespace MultiCamCaptureEditor.Library
                 }
                 if (_isPreview)
                 {
-                    // 0.64 is 1 / 1.5625 and turns a preview position back into source units. For
-                    // example, a preview left of 100 is stored as 64.
-                    _titleTextSource.Left = left * 0.64;
-                    _titleTextSource.Top = top * 0.64;
+                    // 0.64 is 1 / 1.5625 and turns a preview position, less the preview offset,
+                    // back into source units. For example, with no offset a preview left of 100 is
+                    // stored as 64.
+                    _titleTextSource.Left = (left - _preLeft) * 0.64;
+                    _titleTextSource.Top = (top - _preTop) * 0.64;
                     if (CopyTitleTextItem != null)
                     {
-                        CopyTitleTextItem._titleTextSource.Left = left * 0.64;
-                        CopyTitleTextItem._titleTextSource.Top = top * 0.64;
+                        CopyTitleTextItem._titleTextSource.Left = (left - _preLeft) * 0.64;
+                        CopyTitleTextItem._titleTextSource.Top = (top - _preTop) * 0.64;
                     }
                 }
                 else
@@ -384,7 +385,7 @@ namespace MultiCamCaptureEditor.Library
         public void setEnable(bool isEnable)
         {
             // Disabling the box also clears the editing flag.
-            _isEditing = isEnable;
+            if (!isEnable) _isEditing = false;
             TitleTextEditBox.IsEnabled = isEnable;
         }
 
@@ -436,6 +437,7 @@ namespace MultiCamCaptureEditor.Library
 
         public void SetEditing(bool isEditing)
         {
+            bool wasEditing = _isEditing;
             _isEditing = isEditing;
             if (isEditing)
             {
@@ -457,7 +459,7 @@ namespace MultiCamCaptureEditor.Library
                 // On leaving edit mode, the old text goes to editActionEnd only when the text
                 // changed. After that the source is updated and the snapshot is refreshed, so a
                 // second call does not report the change again.
-                if (_textBeforeEdit.TextStr != TitleTextEditBox.Text && editActionEnd != null)
+                if (wasEditing && _textBeforeEdit.TextStr != TitleTextEditBox.Text && editActionEnd != null)
                 {
                     editActionEnd(this, _textBeforeEdit);
                     TitleTextSource.TextStr = TitleTextEditBox.Text;
