@@ -410,7 +410,7 @@ namespace MultiCamCaptureEditor
 
         public void SwitchTitleViewOrSourceView(bool isTitleView)
         {
-            if (isTitleView && TitleView.Visibility == Visibility.Collapsed)
+            if (isTitleView && TitleView.Visibility != Visibility.Visible)
             {
                 SwitchToTitleView();
             }
@@ -897,9 +897,10 @@ namespace MultiCamCaptureEditor
             }
             else
             {
-                for (int i = 0; i < this.SourceItemPanel.Children.Count; i++)
+                UIElement[] children = this.SourceItemPanel.Children.Cast<UIElement>().ToArray();
+                for (int i = 0; i < children.Length; i++)
                 {
-                    SourceItem sourceItem = SourceItemPanel.Children[i] as SourceItem;
+                    SourceItem sourceItem = children[i] as SourceItem;
                     if (sourceItem == null)
                         return false;
                     if (sourceItem.TrackType == Track.TrackType.Picture || sourceItem.TrackType == Track.TrackType.Video)
