@@ -848,7 +848,8 @@ namespace MultiCamCaptureEditor
                     // Video and Picture timeline clips are never dropped by GenerateClip, because
                     // importing only happens for source clips, so this lookup finds them.
                     Clip clip = _clipMap[c];
-                    Clip sourceClip = _clipMap[s];
+                    Clip sourceClip;
+                    if (!_clipMap.TryGetValue(s, out sourceClip)) continue;
 
                     MCCFileRecord record = DBManager.GetRecordFromGUID(sourceClip.Source.RecordID);
                     FileSource fileSource = new FileSource(record.GetDisplayName());
