@@ -407,7 +407,7 @@ namespace MultiCamCaptureEditor
                     m_doc.Save(tw);
                 }
             }
-            catch (System.Xml.XmlException)
+            catch (Exception ex) when (ex is System.Xml.XmlException || ex is IOException || ex is UnauthorizedAccessException)
             {
                 return false;
             }
@@ -432,7 +432,7 @@ namespace MultiCamCaptureEditor
             {
                 reader = System.Xml.XmlReader.Create(filePath, settings);
             }
-            catch (System.Xml.XmlException)
+            catch (Exception ex) when (ex is System.Xml.XmlException || ex is IOException || ex is UnauthorizedAccessException)
             {
                 return -1;
             }
@@ -444,7 +444,15 @@ namespace MultiCamCaptureEditor
 
             var m_doc = new System.Xml.XmlDocument();
             m_doc.PreserveWhitespace = true;
-            m_doc.Load(reader);
+            try
+            {
+                m_doc.Load(reader);
+            }
+            catch (System.Xml.XmlException)
+            {
+                reader.Close();
+                return -1;
+            }
 
             var mccedoc = new MCCEProjectDoc(false);
             if (!mccedoc.Load(m_doc))

@@ -62,7 +62,8 @@ namespace MultiCamCaptureEditor
                 // Strips the file name to keep the folder, e.g. "C:\P\a.mcceproj" minus
                 // "a.mcceproj" gives "C:\P\".
                 SettingsPage.filePath = fileFullname.Replace(filename, "");
-                MCCEProjectHelper.ExportMCCEProject(doc, fileFullname, true);
+                if (!MCCEProjectHelper.ExportMCCEProject(doc, fileFullname, true))
+                    return;
                 RecentProjectsManager.SaveRecentProject(fileFullname); // 保存到最近项目
                 OpenControl._openControl.NeedUpdateRecents = true;
                 SettingManager.GetData().IsNew = false;

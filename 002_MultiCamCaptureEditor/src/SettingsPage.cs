@@ -336,7 +336,8 @@ namespace MultiCamCaptureEditor
             int docId = PreviewControl._previewControl.DocId;
             Document currentDoc = DocumentManager.GetDocument(docId);
             //export file
-            MCCEProjectHelper.ExportMCCEProject(currentDoc, filefullname, true);
+            if (!MCCEProjectHelper.ExportMCCEProject(currentDoc, filefullname, true))
+                return;
             RecentProjectsManager.SaveRecentProject(filefullname);
             // The change flag is cleared only after the export call returns.
             PreviewControl._previewControl.isChange = false;
