@@ -120,7 +120,11 @@ namespace MultiCamCaptureEditor
                         // The capture is rebuilt as a full-screen capture of the first monitor.
                         // The order is delete, create, connect, then preview.
                         Capture.MonitorInfo monitor = Capture.CaptureManager.EnumerateMoniter().First();
-                        ScreenSettings_Dialog.RECT rect = GetWindowRecByIndex(0);
+                        ScreenSettings_Dialog.RECT rect = default(ScreenSettings_Dialog.RECT);
+                        rect.top = monitor.mRect.top;
+                        rect.bottom = monitor.mRect.bottom;
+                        rect.left = monitor.mRect.left;
+                        rect.right = monitor.mRect.right;
                         item.SetupInfo.Height = rect.Height;
                         item.SetupInfo.Width = rect.Width;
                         item.SetupInfo.MonitorIdentifer = monitor.mIdentifer;
@@ -1733,6 +1737,8 @@ namespace MultiCamCaptureEditor
 
         private async void Save_Click(object sender, RoutedEventArgs e)
         {
+            // A plain save triggers no follow-on action, whatever an earlier cancelled save left.
+            SettingManager.GetData().SaveDeal = SaveDeal.dealNo;
             if (PreviewControl._previewControl.IsRecording)
             {
                 IsSave_Dialog contentDialog = new IsSave_Dialog(false);
@@ -1744,7 +1750,6 @@ namespace MultiCamCaptureEditor
                 if (SettingManager.GetData().SaveEnum != SaveEnum.Yes)
                     return;
 
-                SettingManager.GetData().SaveDeal = SaveDeal.dealClose;
                 if (PreviewControl._previewControl.IsRecording)
                     await StopRecord();
             }
