@@ -169,13 +169,13 @@ namespace MultiCamCaptureEditor.Model
             // Each number list and its display list are built in the same order. One index selects
             // from both, so their order and length must stay matched.
             _autoPlayList = new List<double>{1, 2 , 3 , 4  ,5 };
-            _autoPlays = ListDoubleToSting(_autoPlayList);
+            _autoPlays = ListDoubleToSeconds(_autoPlayList);
 
             _imageDurationList = new List<double>{1 , 2 , 3 , 4 , 5 , 6 , 7 , 8 , 9 , 10};
-            _imageDurations = ListDoubleToSting(_imageDurationList);
+            _imageDurations = ListDoubleToSeconds(_imageDurationList);
 
             _transitionDurationList = new List<double>{1 , 2 , 3 , 4 , 5};
-            _transitionDurations = ListDoubleToSting(_transitionDurationList);
+            _transitionDurations = ListDoubleToSeconds(_transitionDurationList);
 
             _formats = new List<string>{"AVC"};
 
@@ -213,6 +213,16 @@ namespace MultiCamCaptureEditor.Model
             foreach(var doubleElem in list)
             {
                 listRet.Add(doubleElem + " fps");
+            }
+            return listRet;
+        }
+
+        private List<string> ListDoubleToSeconds(List<double> list)
+        {
+            List<string> listRet = new List<string>();
+            foreach (var doubleElem in list)
+            {
+                listRet.Add(doubleElem + " s");
             }
             return listRet;
         }
