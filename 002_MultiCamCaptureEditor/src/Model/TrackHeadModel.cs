@@ -86,6 +86,8 @@ namespace MultiCamCaptureEditor.Model
             TrackSoundButtonEnable = track.SoundButtonEnable;
             TrackSyncOpen = track.SyncOpen;
             TrackHeight = track.Height;
+            if (TrackPIPPosition.Diff(track.PIPPosition))
+                TrackPIPPosition = new PipPosition(track.PIPPosition);
             // DeleteButtonEnable raises PropertyChanged on every assignment, even when the
             // recording state has not changed.
             if (PreviewControl._previewControl.IsRecording)
