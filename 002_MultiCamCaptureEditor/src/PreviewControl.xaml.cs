@@ -2972,7 +2972,8 @@ namespace MultiCamCaptureEditor
 
 							if (txClip.ClipIn >= txClip.ClipOut)
 							{
-								txClip.RightClip.LeftTxClip = null;
+								if (txClip.RightClip != null)
+									txClip.RightClip.LeftTxClip = null;
 								// Index + 1 is removed first so that index still refers to the
 								// consumed clip.
 								track.RemoveClip(index + 1, KeyStates.None, null, true);
@@ -3049,7 +3050,7 @@ namespace MultiCamCaptureEditor
 			for (int i = 0; i < PreviewCanvas.Children.Count; ++i)
 			{
 				PreviewCamera camera = PreviewCanvas.Children[i] as PreviewCamera;
-				if (camera.TrackId == trackId)
+				if (camera != null && camera.TrackId == trackId)
 				{
 					Previewcanvas.Children.RemoveAt(i);
 					break;
@@ -3345,6 +3346,7 @@ namespace MultiCamCaptureEditor
         /// </summary>
         private void StartRecord()
 		{
+			_isLowDiskSpaceNotified = false;
 			// The disk check now runs on every rendered frame until StopRecord removes it.
 			CompositionTarget.Rendering += new EventHandler(CheckDiskSpace_Tick);
 			// One native tick count is shared by all source items and microphone recordings, so
@@ -3596,9 +3598,12 @@ namespace MultiCamCaptureEditor
 						else if (clip.Type == MultiCamCaptureEditor.Clip.ClipType.Audio)
 						{
 							MediaFileInfo info = CaptureManager.GetMediaFileInfo(record.GetFullFileName(), MediaInfoFlag.Duration);
-							System.Windows.Media.Imaging.BitmapSource thumb = DBImporter.CreateBitmapSource(info.thumbnail);
-							record.SetFileThumbSource(thumb);
-							record.SetDuration(info.duration);
+							if (info != null)
+							{
+								System.Windows.Media.Imaging.BitmapSource thumb = DBImporter.CreateBitmapSource(info.thumbnail);
+								record.SetFileThumbSource(thumb);
+								record.SetDuration(info.duration);
+							}
 						}
 						string tmpFile = record.GetTmpFilePath();
 						if (tmpFile != null)
