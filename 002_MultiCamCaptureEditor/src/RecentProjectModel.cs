@@ -145,9 +145,10 @@ namespace MultiCamCaptureEditor
             }
             // Uses the first Clip in document order that is a Video or Picture whose file exists.
             // Clips with missing files are skipped.
-            foreach (XmlElement child in projectXML.ChildNodes)
+            foreach (XmlNode clipNode in projectXML.ChildNodes)
             {
-                if (child.Name == "Clip")
+                XmlElement child = clipNode as XmlElement;
+                if (child != null && child.Name == "Clip")
                 {
                     if (child.GetAttribute("Type") == "Video")
                     {
