@@ -374,6 +374,7 @@ DependencyProperty.Register("AlignCurrentValue", typeof(double), typeof(Ruler), 
             // The playhead positions depend on the span and width, which may just have changed.
             RefreshScrubber();
             RefreshWhitePlayheader();
+            RefreshAlignPlayheader();
                 
             base.Update();
         }
