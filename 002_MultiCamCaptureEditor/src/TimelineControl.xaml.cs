@@ -422,7 +422,7 @@ namespace MultiCamCaptureEditor
                 Track track = seq.GetTrack(i);
                 if (track.SyncOpen && IsValidSyncTrack(track.Type, syncType) && track.GetClipCount() > 0)
                 {
-                    for (int j = 0; j < track.GetClipCount(); j++)
+                    for (int j = 0; j < clipInfosList[rowIndex].Count; j++)
                     {
                         ClipInfo clipInfo = clipInfosList[rowIndex][j];
 
