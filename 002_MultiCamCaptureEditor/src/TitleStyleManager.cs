@@ -51,9 +51,9 @@ namespace MultiCamCaptureEditor
         {
             try
             {
-                // The document's FirstChild must itself be the Title_Style element. If an XML
-                // declaration or comment comes first, nothing is loaded.
-                if (xml.FirstChild is XmlElement node && node.Name == "Title_Style" && node.HasChildNodes)
+                // The document's root element must be the Title_Style element. An XML
+                // declaration or comment before it is skipped.
+                if (xml.DocumentElement is XmlElement node && node.Name == "Title_Style" && node.HasChildNodes)
                 {
                     foreach (var childNode in node.ChildNodes)
                     {
