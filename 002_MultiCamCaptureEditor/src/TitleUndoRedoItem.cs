@@ -171,13 +171,14 @@ namespace MultiCamCaptureEditor
                         newUndoItem.TitleActionType = TitleActionType.Edit;
                         if (TitleText != null)
                         {
-                            newUndoItem.CopyTitleText.TextStr = TitleText.TextStr;
-                            // The stored CharSetList goes in with the text. Only TextStr is read
-                            // back for the opposite step.
+                            newUndoItem.CopyTitleText.Copy(TitleText);
+                            // The stored CharSetList goes in with the text. The current text and
+                            // its formatting are read back for the opposite step.
                             TitleText.SetText(_copyTitleText.TextStr,_copyTitleText.CharSetList);
                         }
                         else
                         {
+                            newUndoItem.CopyTitleText.Copy(item.TitleTextSource);
                             newUndoItem.CopyTitleText.TextStr = item.TitleTextEditBox.Text;
                             item.SetText(_copyTitleText.TextStr,_copyTitleText.CharSetList);
                             TitleViewControl._titleViewControls.Last().setFocus(item, true);
