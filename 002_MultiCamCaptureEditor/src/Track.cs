@@ -91,6 +91,7 @@ namespace MultiCamCaptureEditor
                     IsInvertKey == chromaKeySetting.IsInvertKey &&
                     Softness == chromaKeySetting.Softness &&
                     FullFileName == chromaKeySetting.FullFileName &&
+                    ColorTolerance == chromaKeySetting.ColorTolerance &&
                     Color[1] == chromaKeySetting.Color[1] &&
                     Color[2] == chromaKeySetting.Color[2] &&
                     Color[3] == chromaKeySetting.Color[3])
@@ -1369,7 +1370,7 @@ namespace MultiCamCaptureEditor
 
             int beginIndex = GetClipIndexAt(beginTime);
             int endIndex = GetClipIndexAt(endTime,true);
-            int beginNextIndex = NextClipIndexFrom(beginTime);
+            int beginNextIndex = beginIndex != -1 ? beginIndex + 1 : NextClipIndexFrom(beginTime);
             int endNextIndex = NextClipIndexFrom(endTime, true);
 
             // With canEqual, NextClipIndexFrom returns the first clip that starts at or after
