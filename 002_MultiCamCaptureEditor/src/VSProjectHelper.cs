@@ -801,6 +801,14 @@ namespace MultiCamCaptureEditor
             {
                 return false;
             }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
             
             Sequence seq = mcceDoc.Sequence;
             List<MccTrack> mccTrackList = new List<MccTrack>();
