@@ -35,9 +35,9 @@ namespace MultiCamCaptureEditor
         {
             try
             {
-                // FirstChild must be the Tx_Style element itself. Any other first node means
-                // nothing is loaded.
-                if (xml.FirstChild is XmlElement node && node.Name == "Tx_Style" && node.HasChildNodes)
+                // The document's root element must be the Tx_Style element. An XML declaration
+                // or comment before it is skipped.
+                if (xml.DocumentElement is XmlElement node && node.Name == "Tx_Style" && node.HasChildNodes)
                 {
                     foreach (var childNode in node.ChildNodes)
                     {
