@@ -17,6 +17,10 @@ namespace MultiCamCaptureEditor
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             TrackModel model = item as TrackModel;
+            if (model == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
 
             // Declared as null first so the lambda can refer to itself and unsubscribe.
             System.ComponentModel.PropertyChangedEventHandler handler = null;

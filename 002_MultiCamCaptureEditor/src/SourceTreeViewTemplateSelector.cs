@@ -14,8 +14,12 @@ namespace MultiCamCaptureEditor
     {
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            // The item must be a TrackModel, or the subscription below throws on null.
+            // The item must be a TrackModel; any other item gets the base selection.
             TrackModel model = item as TrackModel;
+            if (model == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
             PropertyChangedEventHandler handler = null;
             handler = delegate (object s, PropertyChangedEventArgs e)
             {

@@ -31,6 +31,10 @@ namespace MultiCamCaptureEditor
         public override DataTemplate SelectTemplate(object item, System.Windows.DependencyObject container)
         {
             ClipModel m = item as ClipModel;
+            if (m == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
 
             // Only these three properties affect the choice, so other changes keep the current
             // template.
