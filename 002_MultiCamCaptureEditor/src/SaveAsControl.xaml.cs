@@ -132,10 +132,12 @@ namespace MultiCamCaptureEditor
             if (saveFileDialog.ShowDialog() == true)
             {
                 string fileFullname = saveFileDialog.FileName;
-                PinnacleProjectHelper.PinnacleProjectHelper.CreatePinnacleProject(doc, fileFullname);
-                SaveSuccess s = new SaveSuccess();
-                s.Text = StringTranslator.GetString("Project_Save_Success");
-                s.ShowDialog();
+                if (PinnacleProjectHelper.PinnacleProjectHelper.CreatePinnacleProject(doc, fileFullname))
+                {
+                    SaveSuccess s = new SaveSuccess();
+                    s.Text = StringTranslator.GetString("Project_Save_Success");
+                    s.ShowDialog();
+                }
             }
         }
 

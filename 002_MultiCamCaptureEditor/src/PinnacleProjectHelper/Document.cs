@@ -47,8 +47,7 @@ namespace MultiCamCaptureEditor.PinnacleProjectHelper
             xmlDoc.AppendChild(docType);
             xmlDoc.AppendChild(emVFNGDocument);
 
-            // Only XmlException is turned into false; I/O errors from opening or writing the file
-            // propagate to the caller.
+            // XmlException and I/O errors from opening or writing the file are turned into false.
             try
             {
                 // false overwrites any existing file instead of appending.
@@ -58,6 +57,14 @@ namespace MultiCamCaptureEditor.PinnacleProjectHelper
                 }
             }
             catch (XmlException )
+            {
+                return false;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
             {
                 return false;
             }
