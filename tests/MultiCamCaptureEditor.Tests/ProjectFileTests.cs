@@ -32,6 +32,16 @@ public class ProjectFileTests
     }
 
     [Fact]
+    public void ATruncatedProjectFileOpensAsNoDocument()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mcceproj");
+        File.WriteAllText(path, "<MCCEProject><Sequence>");
+
+        Assert.Equal(-1, MCCEProjectHelper.OpenMCCEProject(path));
+        File.Delete(path);
+    }
+
+    [Fact]
     public void RecentProjectsKeepEachFileOnceNewestLast()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "recent-" + Guid.NewGuid().ToString("N")));
