@@ -875,8 +875,8 @@ namespace MultiCamCaptureEditor
                 Height = screen.WorkingArea.Height * dpiY;
                 Width = Height / 680.0 * 1068.0;
             }
-            Top = (screen.WorkingArea.Top + (screen.WorkingArea.Height * dpiY - Height) * 0.5);
-            Left = (screen.WorkingArea.Left + (screen.WorkingArea.Width * dpiX - Width) * 0.5);
+            Top = (screen.WorkingArea.Top * dpiY + (screen.WorkingArea.Height * dpiY - Height) * 0.5);
+            Left = (screen.WorkingArea.Left * dpiX + (screen.WorkingArea.Width * dpiX - Width) * 0.5);
 
             if (SetupInfo.EnableMouseClickAnimation)
                 MouseAnimationCheckBox.IsChecked = true;
