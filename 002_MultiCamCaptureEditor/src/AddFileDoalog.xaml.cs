@@ -782,7 +782,7 @@ namespace MultiCamCaptureEditor
             ClipModel dragItem = e.Data.GetData(typeof(ClipModel)) as ClipModel;
             TrackModel target = ((ListBoxItem)sender).DataContext as TrackModel;
             Track track = this._tracks.Find(c => { return c.Id == target.TrackId; });
-            if (track == null || dragItem.ClipTrack.Type != track.Type) e.Effects = DragDropEffects.None;
+            if (track == null || dragItem == null || dragItem.ClipTrack.Type != track.Type) e.Effects = DragDropEffects.None;
             else e.Effects = DragDropEffects.Move;
             e.Handled = true;
         }
@@ -791,8 +791,8 @@ namespace MultiCamCaptureEditor
         {
             ClipModel dragItem = e.Data.GetData(typeof(ClipModel)) as ClipModel;
             TrackModel dropItem = ((Button)sender).DataContext as TrackModel;
-            Track track = dragItem.ClipTrack;
-            if (track.Type == dropItem.TrackType) e.Effects = DragDropEffects.Move;
+            Track track = dragItem?.ClipTrack;
+            if (track != null && track.Type == dropItem.TrackType) e.Effects = DragDropEffects.Move;
             else e.Effects = DragDropEffects.None;
             e.Handled = true;
         }
