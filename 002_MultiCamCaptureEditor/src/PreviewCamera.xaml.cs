@@ -1199,7 +1199,8 @@ namespace MultiCamCaptureEditor
         }
 
         /// <summary>
-        /// Hides the resizing thumbs
+        /// Hides the resizing thumbs except the left and right edges, so the keystroke strip can
+        /// still be widened.
         /// </summary>
         public void DisableThumb()
         {
