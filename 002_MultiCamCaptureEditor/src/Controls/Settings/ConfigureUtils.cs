@@ -327,12 +327,12 @@ namespace MultiCamCaptureEditor.Controls.Settings
             // returns false and leaves volume unchanged. Text that is not an integer makes
             // Convert.ToInt32 throw.
             GetPrivateProfileString(videoID, audioID, "1000", temp, 1024, SettingsFileName);
-            string ddd = temp.ToString();
-            if (ddd.Equals("1000"))
+            string storedVolume = temp.ToString();
+            if (storedVolume.Equals("1000"))
                 return false;
             else
             {
-                volume = Convert.ToInt32(ddd);
+                volume = Convert.ToInt32(storedVolume);
                 return true;
             }
         }
