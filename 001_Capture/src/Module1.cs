@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal static class Module1
 {
     /// <summary>Frees a native buffer.</summary>
-    internal static unsafe void fij(void* ptr)
+    internal static unsafe void Free(void* ptr)
     {
         NativeMemory.Free(ptr);
     }

@@ -69,11 +69,11 @@ namespace msclr.interop
 
         private unsafe void FreeBuffer()
         {
-            Module1.fij((void*)_ptr);
+            Module1.Free((void*)_ptr);
         }
 
         /// <summary>
-        /// Both branches hand _ptr to Module1.fij, so explicit disposal and finalization free the
+        /// Both branches hand _ptr to Module1.Free, so explicit disposal and finalization free the
         /// same pointer in the same way.
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
@@ -84,7 +84,7 @@ namespace msclr.interop
             }
             if (disposing)
             {
-                Module1.fij((void*)_ptr);
+                Module1.Free((void*)_ptr);
             }
             else
             {
