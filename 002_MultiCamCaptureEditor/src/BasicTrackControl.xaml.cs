@@ -369,7 +369,7 @@ namespace MultiCamCaptureEditor
 
                 if (clip.ClipTrack.Type == Track.TrackType.Audio)
                 {
-                    if (clip.AudioSyncId != 0 && clip.ClipTrack.GetClipCount() <= 1)
+                    if (clip.AudioSyncId != 0 && clip.ClipTrack.GetClipCount() == 0)
                     {
                         // Removes audio clip
                         document.Sequence.RemoveTrack(clip.ClipTrack.Id);
