@@ -215,8 +215,7 @@ namespace MultiCamCaptureEditor
         }
 
         /// <summary>
-        /// The first file the importer rejects ends the whole batch. Files after it are not
-        /// imported.
+        /// Files the importer rejects are skipped and reported in one warning after the loop.
         /// </summary>
         public void AddImageButton_ClickAsync(object sender, RoutedEventArgs e)
         {
@@ -236,6 +235,7 @@ namespace MultiCamCaptureEditor
             }
 
             string[] fileNames = dialog.FileNames;
+            List<string> noSupportFilePathList = new List<string>();
             if (fileNames.Length > 0)
             {
                 TrackModel trackModel = (sender as FrameworkElement).DataContext as TrackModel;
@@ -246,7 +246,10 @@ namespace MultiCamCaptureEditor
                 {
                     int nRecordId = DBImporter.ImportImage(fileName);
                     if (-1 == nRecordId)
-                        return;
+                    {
+                        noSupportFilePathList.Add(fileName);
+                        continue;
+                    }
                     MCCFileRecord record = null;
                     if (!DBManager.GetRecord(ref record, nRecordId) || record == null) return;
 
@@ -261,6 +264,11 @@ namespace MultiCamCaptureEditor
                     _tracks[targetIndex].AddClip(clip, false);
                     _trackModels[targetIndex].ClipModels.Add(new ClipModel(clip));
                 }
+            }
+            if (noSupportFilePathList.Count > 0)
+            {
+                string msg = string.Format(Controls.Settings.StringTranslator.GetString("FileUnsupport"), noSupportFilePathList.Count);
+                WarningDialog.ShowMessage(msg, this, noSupportFilePathList);
             }
         }
 
@@ -282,6 +290,7 @@ namespace MultiCamCaptureEditor
             }
 
             string[] fileNames = dialog.FileNames;
+            List<string> noSupportFilePathList = new List<string>();
             if (fileNames.Length > 0)
             {
                 TrackModel trackModel = (sender as FrameworkElement).DataContext as TrackModel;
@@ -294,7 +303,10 @@ namespace MultiCamCaptureEditor
                     // where video passes true.
                     int nRecordId = DBImporter.ImportVideo(fileName, false);
                     if (-1 == nRecordId)
-                        return;
+                    {
+                        noSupportFilePathList.Add(fileName);
+                        continue;
+                    }
                     MCCFileRecord record = null;
                     if (!DBManager.GetRecord(ref record, nRecordId) || record == null) return;
 
@@ -309,6 +321,11 @@ namespace MultiCamCaptureEditor
                     _tracks[targetIndex].AddClip(clip, false);
                     _trackModels[targetIndex].ClipModels.Add(new ClipModel(clip));
                 }
+            }
+            if (noSupportFilePathList.Count > 0)
+            {
+                string msg = string.Format(Controls.Settings.StringTranslator.GetString("FileUnsupport"), noSupportFilePathList.Count);
+                WarningDialog.ShowMessage(msg, this, noSupportFilePathList);
             }
         }
 
@@ -348,8 +365,6 @@ namespace MultiCamCaptureEditor
                     {
                         nRecordId = DBImporter.ImportVideo(fileName, true);
                         trackType = Track.TrackType.Video;
-                        // Only video imports add to the unsupported list. An audio or image import
-                        // result goes straight to the record lookup below.
                         if (-1 == nRecordId)
                         {
                             noSupportFilePathList.Add(fileName);
@@ -360,11 +375,21 @@ namespace MultiCamCaptureEditor
                     {
                         nRecordId = DBImporter.ImportVideo(fileName, false);
                         trackType = Track.TrackType.Audio;
+                        if (-1 == nRecordId)
+                        {
+                            noSupportFilePathList.Add(fileName);
+                            continue;
+                        }
                     }
                     else if (clipType == MultiCamCaptureEditor.Clip.ClipType.Picture)
                     {
                         nRecordId = DBImporter.ImportImage(fileName);
                         trackType = Track.TrackType.Picture;
+                        if (-1 == nRecordId)
+                        {
+                            noSupportFilePathList.Add(fileName);
+                            continue;
+                        }
                     }
                     MCCFileRecord record = null;
                     if (!DBManager.GetRecord(ref record, nRecordId) || record == null) return;

@@ -748,6 +748,7 @@ namespace MultiCamCaptureEditor
                 }
 
                 string[] fileNameList = dialog.FileNames;
+                List<string> unSupportList = new List<string>();
 
                 if (fileNameList.Length > 0)
                 {
@@ -757,7 +758,11 @@ namespace MultiCamCaptureEditor
                     {
                         string filePath = fileNameList[i];
                         int iErr = DBImporter.ImportVideo(filePath, false);
-                        if (iErr == -1) return;
+                        if (iErr == -1)
+                        {
+                            unSupportList.Add(filePath);
+                            continue;
+                        }
                         MCCFileRecord fileRecord = null;
                         if (!DBManager.GetRecord(ref fileRecord, iErr) || fileRecord == null)
                             return;
@@ -774,6 +779,11 @@ namespace MultiCamCaptureEditor
                         track.BeforeInsertClip(clip.ClipIn, clip.ClipOut);
                         track.AddClip(clip, false);
                     }
+                }
+                if (unSupportList.Count > 0)
+                {
+                    string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
+                    WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
                 }
             }
             else if (track.Type == Track.TrackType.Picture)
@@ -794,6 +804,7 @@ namespace MultiCamCaptureEditor
                 }
 
                 string[] fileNameList = dialog.FileNames;
+                List<string> unSupportList = new List<string>();
 
                 if (fileNameList.Length > 0)
                 {
@@ -803,7 +814,11 @@ namespace MultiCamCaptureEditor
                     {
                         string filePath = fileNameList[i];
                         int iErr = DBImporter.ImportImage(filePath);
-                        if (iErr == -1) return;
+                        if (iErr == -1)
+                        {
+                            unSupportList.Add(filePath);
+                            continue;
+                        }
                         MCCFileRecord fileRecord = null;
                         if (!DBManager.GetRecord(ref fileRecord, iErr) || fileRecord == null)
                             return;
@@ -820,6 +835,11 @@ namespace MultiCamCaptureEditor
                         track.BeforeInsertClip(clip.ClipIn, clip.ClipOut);
                         track.AddClip(clip, false);
                     }
+                }
+                if (unSupportList.Count > 0)
+                {
+                    string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
+                    WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
                 }
             }
 
