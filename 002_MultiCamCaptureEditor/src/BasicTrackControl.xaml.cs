@@ -2295,7 +2295,7 @@ namespace MultiCamCaptureEditor
             Border border = (Border)sender;
             if (_isDragging == true && border != null)
             {
-                Point currentPoint = e.GetPosition(border.Parent as IInputElement);
+                Point currentPoint = e.GetPosition(MainWindow._mainWindow);
                 Double deltaX = currentPoint.X - _clickPosition.X;
 
                 _VisibleTimespan = TrackTreeControl._trackTreeControl.VisibleTimespan;
@@ -3599,7 +3599,7 @@ namespace MultiCamCaptureEditor
             // playhead.
             if (_isDragging == true && border != null)
             {
-                Point currentPoint = e.GetTouchPoint(border.Parent as IInputElement).Position;
+                Point currentPoint = e.GetTouchPoint(MainWindow._mainWindow).Position;
                 Double deltaX = currentPoint.X - _clickPosition.X;
 
                 _VisibleTimespan = TrackTreeControl._trackTreeControl.VisibleTimespan;
