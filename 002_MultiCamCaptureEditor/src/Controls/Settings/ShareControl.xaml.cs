@@ -134,9 +134,9 @@ namespace MultiCamCaptureEditor.Controls.Settings
 
             if (_firstLoad)
             {
-                // Only the first load signs in automatically, so reopening the panel does not
-                // repeat it.
-                Login(SocialService.CheckAuthMode.CheckAuthMode_AuthConnection);
+                // Only the first load signs in automatically, from stored credentials and with no
+                // prompt, so reopening the panel does not repeat it.
+                Login(SocialService.CheckAuthMode.CheckAuthMode_CheckConnectionOnly);
                 _firstLoad = false;
             }
         }
@@ -152,7 +152,7 @@ namespace MultiCamCaptureEditor.Controls.Settings
         {
             // Signing in always starts in project mode.
             SetUploadProjectState();
-            Login(SocialService.CheckAuthMode.CheckAuthMode_CheckConnectionOnly);
+            Login(SocialService.CheckAuthMode.CheckAuthMode_AuthConnection);
         }
 
         private void Login(SocialService.CheckAuthMode checkMode)
