@@ -356,7 +356,7 @@ namespace MultiCamCaptureEditor.Controls.Settings
                 return;
 
             string fileName = dlg.FileName;
-            _uploadFilePath = fileName; // uploaded video file path
+            _exportFilePath = fileName; // uploaded video file path
             FileNameTextBox.Text = System.IO.Path.GetFileNameWithoutExtension(fileName); // export file name
             FileLocationTextBox.Text = System.IO.Path.GetDirectoryName(fileName); // export file loaction
         }
