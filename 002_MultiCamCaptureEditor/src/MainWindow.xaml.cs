@@ -1897,7 +1897,10 @@ namespace MultiCamCaptureEditor
 
         public void GetSystemLanguage(string newLan)
         {
-            ChangeResourceForSystemLanguage("Resources/String_DE_Resource.xaml");
+            // The first two letters of the culture name pick the string dictionary, e.g. "fr-FR"
+            // gives String_FR_Resource.xaml; Japanese is named JP.
+            string language = newLan.Substring(0, 2).ToUpperInvariant();
+            ChangeResourceForSystemLanguage("Resources/String_" + (language == "JA" ? "JP" : language) + "_Resource.xaml");
         }
 
         private void window_Closing(object sender, CancelEventArgs e)
