@@ -171,7 +171,7 @@ namespace MultiCamCaptureEditor.Library
                 else
                 {
                     this.TxGridView.ItemTemplate = this.FindResource("BRIVERIATxTemplateDetachLibra") as DataTemplate;
-                    this.TxScrollViewer.PanningMode = PanningMode.VerticalOnly;
+                    this.TxScrollViewer.PanningMode = PanningMode.HorizontalOnly;
                     this.TxScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
                     this.TxScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
                     this.TxGridView.ItemsPanel = this.FindResource("TxBiglPanel") as ItemsPanelTemplate;
@@ -185,7 +185,7 @@ namespace MultiCamCaptureEditor.Library
         public void ChangeNormal()
         {
             this.TxGridView.ItemTemplate = this.FindResource("TxTemplate") as DataTemplate;
-            this.TxScrollViewer.PanningMode = PanningMode.HorizontalOnly;
+            this.TxScrollViewer.PanningMode = PanningMode.VerticalOnly;
             this.TxScrollViewer.VerticalScrollBarVisibility = ScrollBarVisibility.Visible;
             this.TxScrollViewer.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
             this.TxGridView.ItemsPanel = this.FindResource("TxNomarlPanel") as ItemsPanelTemplate;
