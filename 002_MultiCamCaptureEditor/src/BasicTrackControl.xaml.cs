@@ -2019,10 +2019,11 @@ namespace MultiCamCaptureEditor
                 else
                 {                
                     // A touching transition just takes the new style, with no undo entry and no
-                    // refresh.
+                    // refresh; the clip stays linked to it, not to the unused new transition.
                     if (adjacentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                     {
                         ((TxClip)adjacentClip).TxItem = txModel;
+                        newClip.RightTxClip = adjacentClip;
                         return;
                     }
                     // With a touching neighbour each side gives up durationTmp: half the default,
@@ -2075,6 +2076,7 @@ namespace MultiCamCaptureEditor
                     if(adjacentClip.Type == MultiCamCaptureEditor.Clip.ClipType.Transition)
                     {
                         ((TxClip)adjacentClip).TxItem = txModel;
+                        newClip.LeftTxClip = adjacentClip;
                         return;
                     }
                     double durationTmp;
