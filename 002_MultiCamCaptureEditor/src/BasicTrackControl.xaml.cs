@@ -3174,9 +3174,10 @@ namespace MultiCamCaptureEditor
                 )
             )
             {
-                if (clipModel.ClipTrack.Type == Track.TrackType.Video ||
+                // A transition has no source file, so it gets no detach audio entry.
+                if ((clipModel.ClipTrack.Type == Track.TrackType.Video ||
                     clipModel.ClipTrack.Type == Track.TrackType.Camera ||
-                    clipModel.ClipTrack.Type == Track.TrackType.ScreenCapture )
+                    clipModel.ClipTrack.Type == Track.TrackType.ScreenCapture) && clipModel.RealClip.Source != null)
                 {
                     MenuItem audioClip = new MenuItem() { Header = StringTranslator.GetString("DetachAudio_TrackName") };
                     audioClip.Click += new RoutedEventHandler(AudioShift_Click);
