@@ -1289,7 +1289,7 @@ namespace MultiCamCaptureEditor
             if (track.Type != Track.TrackType.Video && track.Type != Track.TrackType.PIP && track.Type != Track.TrackType.Title && track.Type != Track.TrackType.Picture && track.Type != Track.TrackType.Keystroke)
             {
                 // For track types not listed here, MarkOut may not exceed _ClipTime, the duration
-                // that ClipSelect_ChooseCompleted read from the database for the last chosen clip.
+                // that ClipSelect_ChooseCompleted read from the database for the trimmed clip.
                 if (clip.MarkOut > _ClipTime)
                 {
                     clip.MarkOut = _ClipTime;
@@ -3320,6 +3320,8 @@ namespace MultiCamCaptureEditor
 
             undoRedoItem = new BaseUndoRedoItem();
             undoRedoItem.OldSequence = DocumentActions.GetReproduction(MainWindow._mainWindow.DocId);
+            // The trim's MarkOut limit comes from this clip's own source file.
+            ClipSelect_ChooseCompleted(clip);
             // The clip being trimmed draws above its neighbours until button up sets the index
             // back to 0.
             clip.CanvasZIndex = 10;
