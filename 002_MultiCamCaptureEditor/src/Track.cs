@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Windows;
 using System.Windows.Media;
@@ -984,12 +985,16 @@ namespace MultiCamCaptureEditor
         /// </summary>
         private void _Sort()
         {
-            _clipList.Sort(delegate (Clip first, Clip second) //给Clip排序
+            // OrderBy keeps clips with equal times in the order they were added, which List.Sort
+            // does not once a track holds more than 16 clips (the add-files dialog's are all 0).
+            List<Clip> sorted = _clipList.OrderBy(clip => clip, Comparer<Clip>.Create(delegate (Clip first, Clip second) //给Clip排序
             {
                 // Sorts by ClipIn, then by ClipOut when starts are equal. Math.Sign throws
                 // ArithmeticException for NaN, so one NaN time makes the sort fail.
                 return Math.Sign(first.ClipIn - second.ClipIn) == 0 ? Math.Sign(first.ClipOut - second.ClipOut) : Math.Sign(first.ClipIn - second.ClipIn);
-            });
+            })).ToList();
+            _clipList.Clear();
+            _clipList.AddRange(sorted);
         }
 
         /// <summary>
