@@ -365,31 +365,21 @@ namespace MultiCamCaptureEditor
                     {
                         nRecordId = DBImporter.ImportVideo(fileName, true);
                         trackType = Track.TrackType.Video;
-                        if (-1 == nRecordId)
-                        {
-                            noSupportFilePathList.Add(fileName);
-                            continue;
-                        }
                     }
                     else if (clipType == MultiCamCaptureEditor.Clip.ClipType.Audio)
                     {
                         nRecordId = DBImporter.ImportVideo(fileName, false);
                         trackType = Track.TrackType.Audio;
-                        if (-1 == nRecordId)
-                        {
-                            noSupportFilePathList.Add(fileName);
-                            continue;
-                        }
                     }
                     else if (clipType == MultiCamCaptureEditor.Clip.ClipType.Picture)
                     {
                         nRecordId = DBImporter.ImportImage(fileName);
                         trackType = Track.TrackType.Picture;
-                        if (-1 == nRecordId)
-                        {
-                            noSupportFilePathList.Add(fileName);
-                            continue;
-                        }
+                    }
+                    if (-1 == nRecordId)
+                    {
+                        noSupportFilePathList.Add(fileName);
+                        continue;
                     }
                     MCCFileRecord record = null;
                     if (!DBManager.GetRecord(ref record, nRecordId) || record == null) return;

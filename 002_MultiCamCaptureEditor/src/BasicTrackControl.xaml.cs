@@ -649,6 +649,7 @@ namespace MultiCamCaptureEditor
 
             // Current timeline position
             double currentTime = PreviewControl._previewControl.IsRecordView ? sequenceModel.CurrentTime : sequenceModel.WhiteCurrentTime;
+            List<string> unSupportList = new List<string>();
 
             if (track.Type == Track.TrackType.Video)
             {
@@ -668,7 +669,6 @@ namespace MultiCamCaptureEditor
                 }
 
                 string[] fileNameList = dialog.FileNames;
-                List<string> unSupportList = new List<string>();
                 List<KeyValuePair<int, string>> fileNameIdPairList = new List<KeyValuePair<int, string>>();
 
                 // The whole selection is imported first, so unsupported files can be reported
@@ -724,11 +724,6 @@ namespace MultiCamCaptureEditor
                         }
                     } 
                 }
-                if (unSupportList.Count > 0)
-                {
-                    string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
-                    WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
-                }
             }
 
             else if (track.Type == Track.TrackType.Audio)
@@ -748,7 +743,6 @@ namespace MultiCamCaptureEditor
                 }
 
                 string[] fileNameList = dialog.FileNames;
-                List<string> unSupportList = new List<string>();
 
                 if (fileNameList.Length > 0)
                 {
@@ -780,11 +774,6 @@ namespace MultiCamCaptureEditor
                         track.AddClip(clip, false);
                     }
                 }
-                if (unSupportList.Count > 0)
-                {
-                    string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
-                    WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
-                }
             }
             else if (track.Type == Track.TrackType.Picture)
             {
@@ -804,7 +793,6 @@ namespace MultiCamCaptureEditor
                 }
 
                 string[] fileNameList = dialog.FileNames;
-                List<string> unSupportList = new List<string>();
 
                 if (fileNameList.Length > 0)
                 {
@@ -836,11 +824,12 @@ namespace MultiCamCaptureEditor
                         track.AddClip(clip, false);
                     }
                 }
-                if (unSupportList.Count > 0)
-                {
-                    string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
-                    WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
-                }
+            }
+            // Files that any of the branches above could not import are reported in one warning.
+            if (unSupportList.Count > 0)
+            {
+                string strTips = string.Format(StringTranslator.GetString("FileUnsupport"), unSupportList.Count);
+                WarningDialog.ShowMessage(strTips, MainWindow._mainWindow, unSupportList);
             }
 
             trackModel.Refresh(track);
